@@ -1,0 +1,79 @@
+/* Responsibilities:
+*  - Queue class that uses system locking and blocking to:
+*    - support multiple enQ producing threads and single deQ consuming thread
+*    - support deQ blocking when Queue is empty
+*  - Note that this is a "naked queue" because it knows nothing about
+*      the items placed there by enQ or returned by deQ.
+*/
+using System;
+using System.Threading;
+using System.Collections.Generic;
+using System.Collections;
+using ReportingMessageRef;
+
+namespace ReportingRecvQueue
+{
+    /// <summary>
+    /// Every access to que in enQ and deQ holds the lock on que itself, while arEvent is used only
+    /// to wake a waiting deQ.
+    /// </summary>
+    public class BlockingQueue
+    {
+        Queue que;
+        AutoResetEvent arEvent;
+
+        public BlockingQueue()
+        {
+            que = new Queue();
+            // Starting unsignaled makes a deQ on an empty queue wait for the first enQ.
+            arEvent = new AutoResetEvent(false);
+        }
+
+        public void enQ(IObject msg)
+        {
+            lock (que)
+            {
+                que.Enqueue(msg);
+            }
+            arEvent.Set();  // signal that something is in queue
+        }
+
+        /// <summary>
+        /// Returns items in the order enQ added them, and blocks while the queue is empty.
+        /// </summary>
+        public IObject deQ()
+        {
+            int count;
+
+            lock (que)
+            {
+                count = que.Count;
+            }
+            if (count < 1)
+            {
+                arEvent.Reset();   // writer set signal after enqueue
+                arEvent.WaitOne(); // wait until someone does enq
+            }
+            IObject msg; 
+            lock (que)
+            {
+                msg = (IObject)que.Dequeue();
+            }
+            return msg;
+        }
+
+        /// <summary>
+        /// Loops until deQ returns null, so enqueuing null ends this consumer.
+        /// </summary>
+        void ThreadProc()
+        {
+            IObject msg;
+            do
+            {
+                msg = deQ();
+                Console.Write("\n    received {0}, Queue Length = {1}", msg, que.Count);
+                Thread.Sleep(20);
+            } while (msg != null);
+        }
+    }
+}
