@@ -8,6 +8,19 @@ using ReportingRecvQueue;
 using ReportingMessageRef;
 namespace ScriptModule
 {
+	/// <summary>
+	/// Sender and kind of the reporting messages ClonerScript queues (MsgFrom 3 script, MsgType 2 log).
+	/// </summary>
+	public enum Source
+	{
+		CLONERSCRIPT = 3
+	}
+
+	public enum Type
+	{
+		Message = 2
+	}
+
 	/** <summary>
 	 * ClonerScript decompiles ,and executes Script tasks as a command.
 	 * </summary>

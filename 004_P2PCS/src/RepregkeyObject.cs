@@ -12,6 +12,14 @@ namespace P2PCS
     /// </summary>
     public class RepRegKeyObject : IObject
     {
+        private string Type;
+        private RegKeyObject KeyData;
+        private string Command;
+        private string RemoteIP;
+        private string SourcePath;
+        private string Message;
+        private ArrayList SelectedNames;
+
         public RepRegKeyObject()
         {
             // getObjectType returns this tag, so receivers can tell this object is a registry-type

@@ -6,7 +6,6 @@ using ReportingMessageRef;
 using MessageBuilderRef;
 using MessageExtractorRef;
 using ReportingRecvQueue;
-using RepRegKeyObject;
 using System.Windows.Forms;
 using RegistryInterface;
 namespace P2PCS

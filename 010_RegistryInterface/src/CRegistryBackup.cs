@@ -141,14 +141,14 @@ namespace RegistryInterface
 			rMsg.errorText = errText;
 			// A message type that is not listed keeps its previous errorMsgType, and only
 			// errorText is set.
-			if(rMsg.messageType == RegEnumMsg.BKP_REQ)
-				rMsg.errorMsgType = RegEnumErr.BACKUP_ERROR;
-			else if(rMsg.messageType == RegEnumMsg.BKP_REPLY)
+			if(rMsg.messageType == RegEnumMsg.BACKUP_REQUEST)
+				rMsg.errorMsgType = RegEnumErr.BACKUP_REQUEST_ERROR;
+			else if(rMsg.messageType == RegEnumMsg.BACKUP_REPLY)
 				rMsg.errorMsgType = RegEnumErr.BACKUP_REPLY_ERROR;
-			else if(rMsg.messageType == RegEnumMsg.RESTORE_REQ)
-				rMsg.errorMsgType = RegEnumErr.RESTORE_ERROR;
+			else if(rMsg.messageType == RegEnumMsg.RESTORE_REQUEST)
+				rMsg.errorMsgType = RegEnumErr.RESTORE_REQUEST_ERROR;
 			else if(rMsg.messageType == RegEnumMsg.RESTORE_REPLY)
-				rMsg.errorMsgType = RegEnumErr.REPLY_ERROR;
+				rMsg.errorMsgType = RegEnumErr.RESTORE_REPLY_ERROR;
 		}
 
 
@@ -216,7 +216,7 @@ namespace RegistryInterface
 			
 				// The role comes from comparing the local IP with the message ends: destination
 				// means this machine services the request, and source means it sends it.
-				case RegEnumMsg.BKP_REQ:				// Backup request send to Registry module
+				case RegEnumMsg.BACKUP_REQUEST:				// Backup request send to Registry module
 			
 					// Check if it is sent from this machine
 					if(localIP==_Msg.destinationIP)
@@ -228,7 +228,7 @@ namespace RegistryInterface
 					else // Both source and destination are not machine and local machine is not used to test like scenarios.
 						retValue = false;
 					break;
-				case RegEnumMsg.BKP_REPLY:
+				case RegEnumMsg.BACKUP_REPLY:
 					// Check if it is received or sent at same destination. BackupReply will always 
 					// be initiated from this machine. It can never be formed as a fresh message.
 					// It has to be a replying one
@@ -239,7 +239,7 @@ namespace RegistryInterface
 					else // Both source and destination are not machine and local machine is not used to test like scenarios.
 						retValue = false;
 					break;
-				case RegEnumMsg.RESTORE_REQ:
+				case RegEnumMsg.RESTORE_REQUEST:
 					// Check if it is received at service or sent from Service
 					// Because RestoreRequest can be sent either from or to Registry Module
 					if(localIP==_Msg.destinationIP)
@@ -286,7 +286,7 @@ namespace RegistryInterface
 		private bool IsValidBackupRequestToSend()
 		{
 			// Check if request is a backup request
-			if(_Msg.messageType!=RegEnumMsg.BKP_REQ)
+			if(_Msg.messageType!=RegEnumMsg.BACKUP_REQUEST)
 				return false;
 			// Check if this machine is the source machine for this message
 			if(GetLocalIP()!=_Msg.sourceIP)
@@ -309,7 +309,7 @@ namespace RegistryInterface
 			
 			string localIP	= GetLocalIP();	// Get the IP of local machine
 
-			if(_Msg.messageType!=RegEnumMsg.BKP_REQ)
+			if(_Msg.messageType!=RegEnumMsg.BACKUP_REQUEST)
 				return false;
 			if(localIP!=_Msg.destinationIP)
 				return false;
@@ -340,7 +340,7 @@ namespace RegistryInterface
 		{
 			string localIP	= GetLocalIP();	// Get the IP of local machine
 
-			if(_Msg.messageType!=RegEnumMsg.BKP_REPLY)
+			if(_Msg.messageType!=RegEnumMsg.BACKUP_REPLY)
 				return false;
 			if(localIP!=_Msg.destinationIP)
 				return false;
@@ -371,7 +371,7 @@ namespace RegistryInterface
 		
 			string localIP	= GetLocalIP();	// Get the IP of local machine
 
-			if(_Msg.messageType!=RegEnumMsg.RESTORE_REQ)
+			if(_Msg.messageType!=RegEnumMsg.RESTORE_REQUEST)
 				return false;
 			if(localIP!=_Msg.sourceIP)
 				return false;
@@ -390,7 +390,7 @@ namespace RegistryInterface
 		{
 			string localIP	= GetLocalIP();	// Get the IP of local machine
 
-			if(_Msg.messageType!=RegEnumMsg.RESTORE_REQ)
+			if(_Msg.messageType!=RegEnumMsg.RESTORE_REQUEST)
 				return false;
 			if(localIP!=_Msg.destinationIP)
 				return false;
@@ -471,7 +471,7 @@ namespace RegistryInterface
 
 			switch(_Msg.messageType)
 			{
-				case RegEnumMsg.BKP_REQ:
+				case RegEnumMsg.BACKUP_REQUEST:
 					if(localIP==_Msg.destinationIP)
 						retValue = BackupRequestService();
 					else if(localIP==_Msg.sourceIP)
@@ -479,13 +479,13 @@ namespace RegistryInterface
 					else
 						retValue = false;
 					break;
-				case RegEnumMsg.BKP_REPLY:
+				case RegEnumMsg.BACKUP_REPLY:
 					if(localIP		==	_Msg.destinationIP)
 						retValue = BackupReplyService();
 					else 
 						retValue = false;
 					break;
-				case RegEnumMsg.RESTORE_REQ:
+				case RegEnumMsg.RESTORE_REQUEST:
 					if(localIP==_Msg.destinationIP)
 						retValue = RestoreRequestService();
 					else if(localIP==_Msg.sourceIP)
@@ -542,7 +542,7 @@ namespace RegistryInterface
 			}
 			else
 			{
-				_Msg.errorMsgType	= RegEnumErr.BACKUP_ERROR;
+				_Msg.errorMsgType	= RegEnumErr.BACKUP_REQUEST_ERROR;
 				_Msg.errorText		= "Communication could not send request through to destination";
 
 				// Removing a missing key is a no-op on Hashtable, so this line is harmless when
@@ -623,7 +623,7 @@ namespace RegistryInterface
 		private bool BackupReplySend()
 		{
 
-			_Msg.messageType		= RegEnumMsg.BKP_REPLY;
+			_Msg.messageType		= RegEnumMsg.BACKUP_REPLY;
 
 			if(_Msg.errorMsgType==RegEnumErr.NO_ERROR && _Msg.errorText=="")
 			{
@@ -722,7 +722,7 @@ namespace RegistryInterface
 				_msgTable.Add(_Msg.operationID,_Msg);
 				if(!isValidFileName(_Msg.fileName,_keyName))
 				{
-					_Msg.errorMsgType	= RegEnumErr.RESTORE_ERROR;
+					_Msg.errorMsgType	= RegEnumErr.RESTORE_REQUEST_ERROR;
 					_Msg.errorText		= "File Name given to restore this key is invalid or not present in .\\REG dir";
 					_msgTable.Remove(_Msg.operationID);
 					return false;
@@ -731,7 +731,7 @@ namespace RegistryInterface
 			}
 			else
 			{
-				_Msg.errorMsgType	= RegEnumErr.RESTORE_ERROR;
+				_Msg.errorMsgType	= RegEnumErr.RESTORE_REQUEST_ERROR;
 				_Msg.errorText		= "Communication could not send request through to destination";
 
 				_msgTable.Remove(_Msg.operationID);

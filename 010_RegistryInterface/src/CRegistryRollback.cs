@@ -149,7 +149,7 @@ namespace RegistryInterface
 			
 			switch( _Msg.messageType )
 			{
-				case RegEnumMsg.MSG_ROLLBACK_REQ:
+				case RegEnumMsg.ROLLBACK_REQUEST:
 					
 					if( localIP == _Msg.destinationIP )
 						result = this.IsValidRollbackRequestToService();
@@ -162,7 +162,7 @@ namespace RegistryInterface
 					
 					break;
 				
-				case RegEnumMsg.MSG_ROLLBACK_RSP:
+				case RegEnumMsg.ROLLBACK_REPLY:
 
 					
 					if( localIP == _Msg.destinationIP )
@@ -190,7 +190,7 @@ namespace RegistryInterface
 		private bool IsValidRollbackRequestToSend()
 		{
 			
-			if( _Msg.messageType != RegEnumMsg.MSG_ROLLBACK_REQ )
+			if( _Msg.messageType != RegEnumMsg.ROLLBACK_REQUEST )
 				return false;
 
 			string localIP = GetLocalIP();
@@ -209,7 +209,7 @@ namespace RegistryInterface
 			
 			_hive.hiveKey = _keyName;
 			
-			if( _Msg.messageType != RegEnumMsg.MSG_ROLLBACK_REQ )
+			if( _Msg.messageType != RegEnumMsg.ROLLBACK_REQUEST )
 				return false;
 			
 			if( localIP != _Msg.destinationIP)
@@ -240,7 +240,7 @@ namespace RegistryInterface
 			
 			string localIP = GetLocalIP();
 			
-			if( _Msg.messageType != RegEnumMsg.MSG_ROLLBACK_RSP )
+			if( _Msg.messageType != RegEnumMsg.ROLLBACK_REPLY )
 				return false;
 			
 			if( localIP != _Msg.destinationIP)
@@ -354,7 +354,7 @@ namespace RegistryInterface
 			
 			switch( _Msg.messageType )
 			{
-				case RegEnumMsg.MSG_ROLLBACK_REQ:
+				case RegEnumMsg.ROLLBACK_REQUEST:
 					
 					if( localIP == _Msg.destinationIP )
 						result = this.RollbackRequestService();
@@ -367,7 +367,7 @@ namespace RegistryInterface
 					
 					break;
 				
-				case RegEnumMsg.MSG_ROLLBACK_RSP:
+				case RegEnumMsg.ROLLBACK_REPLY:
 					
 					if( localIP == _Msg.destinationIP )
 						result = this.RollbackReplyService();
@@ -394,19 +394,19 @@ namespace RegistryInterface
 		//if m/c is the source one of the rollbacked key
 		private bool RollbackRequestSend()
 		{
-			if( _Msg.errorMsgType == RegEnumErr.NOERR && _Msg.errorText == "" )
+			if( _Msg.errorMsgType == RegEnumErr.NO_ERROR && _Msg.errorText == "" )
 			{
 				_Msg.regkeyObject.destinationIP = _Msg.destinationIP;
 				_Msg.regkeyObject.keyName = _keyName;
 				_Msg.operationID = _Msg.operationID;
-				_Msg.errorMsgType = RegEnumErr.NOERR;
+				_Msg.errorMsgType = RegEnumErr.NO_ERROR;
 				_Msg.errorText = "";
 				_msgTable.Add( _Msg.operationID, _Msg );
 				return true;
 			}
 			else
 			{
-				_Msg.errorMsgType = RegEnumErr.ROLLBACK_REQUEST_NOT_SENT;
+				_Msg.errorMsgType = RegEnumErr.ROLLBACK_REQUEST_ERROR;
 				_Msg.errorText = "Communication could not send request through to destination";
 				_msgTable.Remove( _Msg.operationID ); 
 				return false;
@@ -528,7 +528,7 @@ namespace RegistryInterface
 			_Msg.destinationIP = _Msg.sourceIP;
 			_Msg.sourceIP = temp;
 
-			if( _Msg.errorMsgType == RegEnumErr.NOERR && _Msg.errorText == "" )
+			if( _Msg.errorMsgType == RegEnumErr.NO_ERROR && _Msg.errorText == "" )
 			{
 				//validity check here
 				string searchFilename;
@@ -542,7 +542,7 @@ namespace RegistryInterface
 				//rbg file with 2 keynames will imply that keyname~ search will reveal 2 files
 				if ( existingFiles.Count != 1 )
 				{
-					_Msg.errorMsgType = RegEnumErr.ROLLBACK_FILE_NOT_VALID;
+					_Msg.errorMsgType = RegEnumErr.ROLLBACK_REPLY_ERROR;
 					_Msg.errorText = "Rollback for that key by this m/c is not possible";
 					
 					RollbackReplySend();
@@ -552,7 +552,7 @@ namespace RegistryInterface
 				//with isvalidFileName... search with keyname will not reveal the 2 keynames in same rbk
 				if ( !this.isValidFileName( (string) existingFiles[0],_Msg.regkeyObject.keyName ) )
 				{
-					_Msg.errorMsgType = RegEnumErr.ROLLBACK_FILE_NOT_VALID;
+					_Msg.errorMsgType = RegEnumErr.ROLLBACK_REPLY_ERROR;
 					_Msg.errorText = "Rollback for that key by this m/c is not possible due to invalid file name";
 					
 					RollbackReplySend();
@@ -569,7 +569,7 @@ namespace RegistryInterface
 
 				if (!_fileHandler.renameFile((string)existingFiles[0], tempFileName))
 				{
-					_Msg.errorMsgType = RegEnumErr.ROLLBACK_FILE_NOT_VALID;
+					_Msg.errorMsgType = RegEnumErr.ROLLBACK_REPLY_ERROR;
 					_Msg.errorText = "Rollback file in destination machine could not be renamed temporarily";
 					
 					RollbackReplySend();
@@ -583,7 +583,7 @@ namespace RegistryInterface
 				
 				if ( !_hive.writeHiveToFile( _fileHandler.pathName + @_rollbackDirectory + searchFilename, _keyName ) )
 				{
-					_Msg.errorMsgType = RegEnumErr.ROLLBACK_FILE_NOT_VALID;
+					_Msg.errorMsgType = RegEnumErr.ROLLBACK_REPLY_ERROR;
 					_Msg.errorText = "Key given in destination machine could not be saved temporarily";
 					
 					RollbackReplySend();
@@ -598,7 +598,7 @@ namespace RegistryInterface
 				
 				if ( !_hive.loadHiveFromFile( _fileHandler.pathName + @_rollbackDirectory + tempFileName, _keyName ) )
 				{
-					_Msg.errorMsgType = RegEnumErr.ERROR_WHILE_RESTORING_ROLLBACK_FILE;
+					_Msg.errorMsgType = RegEnumErr.ROLLBACK_REPLY_ERROR;
 					//can't restore it back to temp file IF load unsucessful
 					_Msg.errorText = "Rollback file in destination machine could not be restored";
 					
@@ -610,7 +610,7 @@ namespace RegistryInterface
 				
 				
 				
-				_Msg.errorMsgType = RegEnumErr.NOERR;
+				_Msg.errorMsgType = RegEnumErr.NO_ERROR;
 				_Msg.errorText = "";
 				
 				RollbackReplySend();
@@ -621,7 +621,7 @@ namespace RegistryInterface
 			}
 			else
 			{
-				_Msg.errorMsgType = RegEnumErr.ROLLBACK_FILE_NOT_VALID;
+				_Msg.errorMsgType = RegEnumErr.ROLLBACK_REPLY_ERROR;
 				_Msg.errorText = "Registry Module did not receive rollback request in proper format";
 				
 				RollbackReplySend();
@@ -632,10 +632,10 @@ namespace RegistryInterface
 		private bool RollbackReplySend() 
 		{
 			
-			_Msg.messageType = RegEnumMsg.MSG_ROLLBACK_RSP;
+			_Msg.messageType = RegEnumMsg.ROLLBACK_REPLY;
 			string tempFileName = "RenamedRbk.rbk";
 			
-			if( _Msg.errorMsgType == RegEnumErr.NOERR && _Msg.errorText == "" )
+			if( _Msg.errorMsgType == RegEnumErr.NO_ERROR && _Msg.errorText == "" )
 			{
 				
 				_Msg.regkeyObject.keyName = _keyName;
@@ -651,7 +651,7 @@ namespace RegistryInterface
 				}
 				else
 				{
-					_Msg.errorMsgType = RegEnumErr.ROLLBACK_FILE_NOT_VALID;
+					_Msg.errorMsgType = RegEnumErr.ROLLBACK_REPLY_ERROR;
 					_Msg.errorText = "Temp Rollback file in destination machine could not be deleted";
 					return false;
 				}
@@ -659,7 +659,7 @@ namespace RegistryInterface
 			}
 			else
 			{
-				_Msg.errorMsgType = RegEnumErr.ROLLBACK_FILE_NOT_VALID;
+				_Msg.errorMsgType = RegEnumErr.ROLLBACK_REPLY_ERROR;
            
 				
 				//delete temp rollback files if any
@@ -696,7 +696,7 @@ namespace RegistryInterface
 			}
 
 			
-			if( _Msg.errorMsgType == RegEnumErr.NOERR && _Msg.errorText == "" )
+			if( _Msg.errorMsgType == RegEnumErr.NO_ERROR && _Msg.errorText == "" )
 			{
 			
 
@@ -856,11 +856,11 @@ namespace RegistryInterface
 
 			rMsg.errorText = errText;
 			
-			if( rMsg.messageType == RegEnumMsg.MSG_ROLLBACK_REQ )
-				rMsg.errorMsgType = RegEnumErr.ROLLBACK_REQUEST_NOT_SENT;
+			if( rMsg.messageType == RegEnumMsg.ROLLBACK_REQUEST )
+				rMsg.errorMsgType = RegEnumErr.ROLLBACK_REQUEST_ERROR;
 			
-			else if( rMsg.messageType == RegEnumMsg.MSG_ROLLBACK_RSP )
-				rMsg.errorMsgType = RegEnumErr.ROLLBACK_FILE_NOT_VALID;
+			else if( rMsg.messageType == RegEnumMsg.ROLLBACK_REPLY )
+				rMsg.errorMsgType = RegEnumErr.ROLLBACK_REPLY_ERROR;
 			
 		}
 

@@ -220,44 +220,40 @@ namespace RegistryInterface
 				// make the service appropriate means
 				switch(_rmsg.messageType)
 				{
-					case RegEnumMsg.BackupReq:
+					case RegEnumMsg.BACKUP_REQUEST:
 						backupRequestRecv(_rmsg.regkeyObject.keyName, _rmsg.destinationIP, ref _rmsg);
 						break;
-					case RegEnumMsg.BackupRep:
+					case RegEnumMsg.BACKUP_REPLY:
 						backupReplyRecv(_rmsg.regkeyObject.keyName, _rmsg.destinationIP, ref _rmsg);
 						break;
-					case RegEnumMsg.RestoreReq:
+					case RegEnumMsg.RESTORE_REQUEST:
 						restoreRequestRecv(_rmsg.fileName, _rmsg.destinationIP, ref _rmsg);
 						break;
-					case RegEnumMsg.RestoreRep:
+					case RegEnumMsg.RESTORE_REPLY:
 						restoreReplyRecv(_rmsg.fileName, _rmsg.destinationIP, ref _rmsg);
 						break;
-					case RegEnumMsg.RollbackReq:
+					case RegEnumMsg.ROLLBACK_REQUEST:
 						rollbackRequestRecv(_rmsg.regkeyObject.keyName, _rmsg.destinationIP, ref _rmsg);
 						break;
-					case RegEnumMsg.RollbackRep:
+					case RegEnumMsg.ROLLBACK_REPLY:
 						rollbackReplyRecv(_rmsg.regkeyObject.keyName, _rmsg.destinationIP, ref _rmsg);
 						break;
-					case RegEnumMsg.AddKeyReq:
-						break;
-					case RegEnumMsg.DeleteKeyReq:
-						break;
-					case RegEnumMsg.MatchReq:
+					case RegEnumMsg.MATCH_REQUEST:
 						matchRequest(_rmsg);
 						break;
-					case RegEnumMsg.MatchRep:
+					case RegEnumMsg.MATCH_REPLY:
 						matchReply(_rmsg);
 						break;
-					case RegEnumMsg.GetKeyChildrenReq:
+					case RegEnumMsg.RETRIEVE_CHILDREN_REQUEST:
 						getChildrenReqReply(_rmsg);
 						break;
-					case RegEnumMsg.GetKeyChildrenRep:
+					case RegEnumMsg.RETRIEVE_CHILDREN_REPLY:
 						getChildrenReply(_rmsg);
 						break;
-					case RegEnumMsg.GetEntryValueReq:
+					case RegEnumMsg.RETRIEVE_VALUES_REQUEST:
 						getValueReqReply(_rmsg);
 						break;
-					case RegEnumMsg.GetEntryValueRep:
+					case RegEnumMsg.RETRIEVE_VALUES_REPLY:
 						getValueReply(_rmsg);
 						break;
 					default:
@@ -343,11 +339,11 @@ namespace RegistryInterface
 				// if it is a local operation
 				if(ValidityChecker.isLocalOperation(splitString[0]))
 				{
-					rm.messageType = RegEnumMsg.GetKeyChildrenRep;
-					rm.errorMsgType = RegEnumErr.NoError;
+					rm.messageType = RegEnumMsg.RETRIEVE_CHILDREN_REPLY;
+					rm.errorMsgType = RegEnumErr.NO_ERROR;
 					if(!_regEditing.getChildren(keyName, ref rm))
 					{
-						rm.errorMsgType = RegEnumErr.GenRetErr;
+						rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR;
 						rm.errorText = " Error in Retrieve Reply ";
 					}
 
@@ -355,11 +351,11 @@ namespace RegistryInterface
 				}
 
 				// otherwise
-				rm.messageType = RegEnumMsg.GetKeyChildrenReq;
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.messageType = RegEnumMsg.RETRIEVE_CHILDREN_REQUEST;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 				if(!_regEditing.getChildren(keyName, ref rm))
 				{
-					rm.errorMsgType = RegEnumErr.RetErr;
+					rm.errorMsgType = RegEnumErr.RETRIEVE_REQUEST_ERROR;
 					repObj.setkeyObj(rm.regkeyObject);
 					rm.errorText = " Error in Retrieve Error ";
 					// generate a Reporting message
@@ -410,7 +406,7 @@ namespace RegistryInterface
 				if(rm == null || !ValidityChecker.isValidString(rm.regkeyObject.keyName))
 				{
 					// get caught in exception
-					rm.errorMsgType = RegEnumErr.GenRetErr;
+					rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR;
 					rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 					rm.sourceIP = splitString[0] + ":" + splitString[1];
 					// build a message which will be send over the network
@@ -421,10 +417,10 @@ namespace RegistryInterface
 					return;
 				}
 
-				rm.messageType = RegEnumMsg.GetKeyChildrenRep;
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.messageType = RegEnumMsg.RETRIEVE_CHILDREN_REPLY;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 				if(!_regEditing.getChildren(rm.regkeyObject.keyName, ref rm))
-					rm.errorMsgType = RegEnumErr.GenRetErr;
+					rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR;
 
 				// swap the addresses
 				rm.destinationIP = splitString1[0] + ":" + splitString1[1];
@@ -463,7 +459,7 @@ namespace RegistryInterface
 					&& rm.regkeyObject.Children != null)
 				{				
 					// get caught in exception
-					rm.errorMsgType = RegEnumErr.GenRetErr;
+					rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR;
 					// generate a Reporting message
 					reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
 					reportingMsg.setMsgType((int)(MessageType.eERROR));
@@ -472,7 +468,7 @@ namespace RegistryInterface
 					return;
 				}
 				
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 
 				// using the orignal operation ID to retrieve the hashtable IP
 				temp = (RepRegKeyObject) hashController[rm.operationID];
@@ -536,11 +532,11 @@ namespace RegistryInterface
 
 				if(ValidityChecker.isLocalOperation(destIP))
 				{
-					rm.messageType = RegEnumMsg.GetEntryValueRep;
-					rm.errorMsgType = RegEnumErr.NoError;
+					rm.messageType = RegEnumMsg.RETRIEVE_VALUES_REPLY;
+					rm.errorMsgType = RegEnumErr.NO_ERROR;
 					if(!_regEditing.getValue(keyName, ref rm))
 					{
-						rm.errorMsgType = RegEnumErr.GenRetErr;
+						rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR;
 						return rm.regkeyObject;
 					}
 
@@ -552,8 +548,8 @@ namespace RegistryInterface
 					return rm.regkeyObject;
 				}
 
-				rm.messageType = RegEnumMsg.GetEntryValueReq;
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.messageType = RegEnumMsg.RETRIEVE_VALUES_REQUEST;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 				if(_regEditing.getValue(keyName, ref rm))
 				{
 					rm.destinationIP += ":"+splitString[1];
@@ -566,7 +562,7 @@ namespace RegistryInterface
 				}
 				else
 				{
-					rm.errorMsgType = RegEnumErr.RetErr;
+					rm.errorMsgType = RegEnumErr.RETRIEVE_REQUEST_ERROR;
 					// generate a Reporting message
 					ReportingMessage reportingMsg = new ReportingMessage();
 					reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
@@ -663,7 +659,7 @@ namespace RegistryInterface
 				if(rm == null || !ValidityChecker.isValidString(rm.regkeyObject.keyName))
 				{
 					// get caught in exception
-					rm.errorMsgType = RegEnumErr.GenRetErr;
+					rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR;
 					// swap the addresses
 					rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 					rm.sourceIP = splitString[0] + ":" + splitString[1];
@@ -675,10 +671,10 @@ namespace RegistryInterface
 					return;
 				}
 
-				rm.messageType = RegEnumMsg.GetEntryValueRep;
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.messageType = RegEnumMsg.RETRIEVE_VALUES_REPLY;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 				if(!_regEditing.getValue(rm.regkeyObject.keyName, ref rm))
-					rm.errorMsgType = RegEnumErr.GenRetErr;
+					rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR;
 
 				// swap the addresses
 				rm.destinationIP = splitString1[0] + ":" + splitString1[1];
@@ -720,7 +716,7 @@ namespace RegistryInterface
 					// generate a Reporting message
 					ReportingMessage reportingMsg = new ReportingMessage();
 					// get caught in exception
-					rm.errorMsgType = RegEnumErr.GenRetErr;
+					rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR;
 					// generate a Reporting message
 					reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
 					reportingMsg.setMsgType((int)(MessageType.eERROR));
@@ -729,7 +725,7 @@ namespace RegistryInterface
 					return;
 				}
 								
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 				// using the orignal operation ID to retrieve the hashtable IP
 				temp = (RepRegKeyObject) hashController[rm.operationID];
 				temp.setkeyObj(rm.regkeyObject);
@@ -809,8 +805,8 @@ namespace RegistryInterface
 					return true;
 				}
 
-				rm.messageType = RegEnumMsg.MatchReq;
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.messageType = RegEnumMsg.MATCH_REQUEST;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 				rm.destinationIP += ":"+splitString[1];
 				rm.sourceIP += ":"+SrcAddrs[1];
 				// send the file with file content on the network
@@ -850,10 +846,10 @@ namespace RegistryInterface
 				rm.destinationIP = splitString[0];
 				rm.sourceIP = splitString1[0];
 
-				if(rm == null || !ValidityChecker.isValidString(rm.fileName) || rm.errorMsgType != RegEnumErr.NoError)
+				if(rm == null || !ValidityChecker.isValidString(rm.fileName) || rm.errorMsgType != RegEnumErr.NO_ERROR)
 				{
 					// get caught in exception
-					rm.errorMsgType = RegEnumErr.GenMatchErr;
+					rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
 					// swap the addresses
 					rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 					rm.sourceIP = splitString[0] + ":" + splitString[1];
@@ -866,10 +862,10 @@ namespace RegistryInterface
 				}
 
 				string name = rm.fileName;
-				rm.messageType = RegEnumMsg.MatchRep;
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.messageType = RegEnumMsg.MATCH_REPLY;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 				if(!_regEditing.match(name, ref rm))
-					rm.errorMsgType = RegEnumErr.GenMatchErr;
+					rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
 
 				// swap the addresses
 				rm.destinationIP = splitString1[0] + ":" + splitString1[1];
@@ -906,10 +902,10 @@ namespace RegistryInterface
 				RepRegKeyObject temp = new RepRegKeyObject();
 				ReportingMessage reportingMsg = new ReportingMessage();
 
-				if(rm == null || !ValidityChecker.isValidString(rm.fileName) || rm.errorMsgType != RegEnumErr.NoError)
+				if(rm == null || !ValidityChecker.isValidString(rm.fileName) || rm.errorMsgType != RegEnumErr.NO_ERROR)
 				{
 					// get caught in exception
-					rm.errorMsgType = RegEnumErr.GenMatchErr;
+					rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
 					// generate a Reporting message
 					reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
 					reportingMsg.setMsgType((int)(MessageType.eERROR));
@@ -918,7 +914,7 @@ namespace RegistryInterface
 					return;
 				}
 								
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 				// generate a Reporting message
 				reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
 				reportingMsg.setMsgType((int)(MessageType.eLOG));
@@ -980,10 +976,10 @@ namespace RegistryInterface
 
 				if(ValidityChecker.isLocalOperation(destIP))
 				{
-					rm.messageType = RegEnumMsg.MatchRep;
+					rm.messageType = RegEnumMsg.MATCH_REPLY;
 					if(!_regEditing.match(ref keyName, ref rm))
 					{
-						rm.errorMsgType = RegEnumErr.GenMatchErr;
+						rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
 						// generate a Reporting message
 						ReportingMessage reportingMsg = new ReportingMessage();
 						reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
@@ -994,10 +990,10 @@ namespace RegistryInterface
 					return true;
 				}
 
-				rm.messageType = RegEnumMsg.MatchReq;
+				rm.messageType = RegEnumMsg.MATCH_REQUEST;
 				if(!_regEditing.match(ref keyName, ref rm))
 				{
-					rm.errorMsgType = RegEnumErr.MatchErr;
+					rm.errorMsgType = RegEnumErr.MATCH_REQUEST_ERROR;
 					// generate a Reporting message
 					ReportingMessage reportingMsg = new ReportingMessage();
 					reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
@@ -1045,7 +1041,7 @@ namespace RegistryInterface
 				if(rm == null || !ValidityChecker.isValidString(rm.regkeyObject.keyName))
 				{
 					// get caught in exception
-					rm.errorMsgType = RegEnumErr.GenMatchErr;
+					rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
 					// swap the addresses
 					rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 					rm.sourceIP = splitString[0] + ":" + splitString[1];
@@ -1057,14 +1053,14 @@ namespace RegistryInterface
 					return;
 				}
 
-				rm.messageType = RegEnumMsg.MatchRep;
+				rm.messageType = RegEnumMsg.MATCH_REPLY;
 				RegKeyObject keyObj = new RegKeyObject();
 				keyObj = rm.regkeyObject;
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 				if(!_regEditing.match(ref keyObj, ref rm))
 				{
 					// get caught in exception
-					rm.errorMsgType = RegEnumErr.GenMatchErr;
+					rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
 					rm.errorText = " Error in Match Reply ";
 					// generate a Reporting message
 					ReportingMessage reportingMsg = new ReportingMessage();
@@ -1109,10 +1105,10 @@ namespace RegistryInterface
 				RepRegKeyObject temp = new RepRegKeyObject();
 
 				ReportingMessage reportingMsg = new ReportingMessage();
-				if(rm == null || !ValidityChecker.isValidString(rm.regkeyObject.keyName) || rm.errorMsgType != RegEnumErr.NoError)
+				if(rm == null || !ValidityChecker.isValidString(rm.regkeyObject.keyName) || rm.errorMsgType != RegEnumErr.NO_ERROR)
 				{
 					// get caught in exception
-					rm.errorMsgType = RegEnumErr.GenMatchErr;
+					rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
 					// generate a Reporting message
 					reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
 					reportingMsg.setMsgType((int)(MessageType.eERROR));
@@ -1121,7 +1117,7 @@ namespace RegistryInterface
 					return;
 				}
 								
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 				// generate a Reporting message
 				reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
 				reportingMsg.setMsgType((int)(MessageType.eLOG));
@@ -1186,9 +1182,9 @@ namespace RegistryInterface
 
 				if(ValidityChecker.isLocalOperation(destIP))
 				{
-					rm.messageType = RegEnumMsg.MatchRep;
+					rm.messageType = RegEnumMsg.MATCH_REPLY;
 					if(!_regEditing.match(entryName, entryValue, ref rm))
-						rm.errorMsgType = RegEnumErr.GenMatchErr;
+						rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
 
 					// generate a Reporting message
 					ReportingMessage reportingMsg = new ReportingMessage();
@@ -1200,10 +1196,10 @@ namespace RegistryInterface
 				}
 				else
 				{
-					rm.messageType = RegEnumMsg.MatchReq;
+					rm.messageType = RegEnumMsg.MATCH_REQUEST;
 					if(!_regEditing.match(entryName, entryValue, ref rm))
 					{
-						rm.errorMsgType = RegEnumErr.MatchErr;
+						rm.errorMsgType = RegEnumErr.MATCH_REQUEST_ERROR;
 						// generate a Reporting message
 						ReportingMessage reportingMsg = new ReportingMessage();
 						reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
@@ -1254,7 +1250,7 @@ namespace RegistryInterface
 					|| rm.regkeyObject.entryValues.Count != 1)
 				{
 					// get caught in exception
-					rm.errorMsgType = RegEnumErr.GenMatchErr;
+					rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
 					// swap the addresses
 					rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 					rm.sourceIP = splitString[0] + ":" + splitString[1];
@@ -1271,10 +1267,10 @@ namespace RegistryInterface
 				string[] entrValue = new string[rm.regkeyObject.entryValues.Count];
 				rm.regkeyObject.entryValues.CopyTo(entrValue);
 
-				rm.messageType = RegEnumMsg.MatchRep;
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.messageType = RegEnumMsg.MATCH_REPLY;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 				if(!_regEditing.match(entrName[0], entrValue[0], ref rm))
-					rm.errorMsgType = RegEnumErr.GenMatchErr;
+					rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
 
 				// swap the addresses
 				rm.destinationIP = splitString1[0] + ":" + splitString1[1];
@@ -1315,10 +1311,10 @@ namespace RegistryInterface
 					|| rm.regkeyObject.entryTypes == null 
 					|| rm.regkeyObject.entryValues == null 
 					|| rm.regkeyObject.valueCount == 0
-					|| rm.errorMsgType != RegEnumErr.NoError)
+					|| rm.errorMsgType != RegEnumErr.NO_ERROR)
 				{
 					// get caught in exception
-					rm.errorMsgType = RegEnumErr.GenMatchErr;
+					rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
 					// generate a Reporting message
 					reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
 					reportingMsg.setMsgType((int)(MessageType.eERROR));
@@ -1327,7 +1323,7 @@ namespace RegistryInterface
 					return;
 				}
 								
-				rm.errorMsgType = RegEnumErr.NoError;
+				rm.errorMsgType = RegEnumErr.NO_ERROR;
 				// generate a Reporting message
 				reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
 				reportingMsg.setMsgType((int)(MessageType.eLOG));
@@ -1536,7 +1532,7 @@ namespace RegistryInterface
 				RegistryMessage rMsg = new RegistryMessage();
 				rMsg.destinationIP = splitString[0];
 				rMsg.sourceIP = GetLocalIP();
-				rMsg.messageType = RegEnumMsg.BackupReq;
+				rMsg.messageType = RegEnumMsg.BACKUP_REQUEST;
 				rMsg.operationID = getOpID();
 				rMsg.regkeyObject.keyName = keyName;
 				rMsg.regkeyObject.destinationIP = splitString[0];
@@ -1544,7 +1540,7 @@ namespace RegistryInterface
 				bool status = _regBackup.Backup(keyName, splitString[0], ref rMsg);
 				rMsg.sourceIP += ":" + portString[1];
 				rMsg.destinationIP += ":" + splitString[1];
-				if(rMsg.errorMsgType == RegEnumErr.NoError && status != false)
+				if(rMsg.errorMsgType == RegEnumErr.NO_ERROR && status != false)
 				{
 					// build a message which will be sent over the network
 					string hl7MessageBuilt = _MBE.buildMessage(rMsg);
@@ -1661,7 +1657,7 @@ namespace RegistryInterface
 					
 					if(!status)
 					{
-						rMsg.errorMsgType = RegEnumErr.backupRecvError;
+						rMsg.errorMsgType = RegEnumErr.BACKUP_REPLY_ERROR;
 						rMsg.errorText = "Registry could receive backup file from remote machine";
 						SendMessageToReporting(1, "Backup Operation Failed : due to file not sent or time out");
 						return;
@@ -1670,7 +1666,7 @@ namespace RegistryInterface
 				else
 				{
 					status &= dontGoAhead;
-					rMsg.errorMsgType = RegEnumErr.backupRecvError;
+					rMsg.errorMsgType = RegEnumErr.BACKUP_REPLY_ERROR;
 					rMsg.errorText = "Registry could not receive backup file from remote machine";
 					SendMessageToReporting(1, "Backup Operation Failed : Invalid file name in message ");
 				}
@@ -1761,7 +1757,7 @@ namespace RegistryInterface
 				RegistryMessage rMsg = new RegistryMessage();
 				rMsg.destinationIP = splitString[0];
 				rMsg.sourceIP = GetLocalIP();
-				rMsg.messageType = RegEnumMsg.RestoreReq;
+				rMsg.messageType = RegEnumMsg.RESTORE_REQUEST;
 				rMsg.operationID = getOpID();
 				rMsg.regkeyObject.destinationIP = splitString[0];
 
@@ -1773,7 +1769,7 @@ namespace RegistryInterface
 				bool status = _regBackup.Restore(fileName, splitString[0], ref rMsg);
 				rMsg.sourceIP += ":" + portString[1];
 				rMsg.destinationIP += ":" + splitString[1];
-				if(rMsg.errorMsgType == RegEnumErr.NoError && status != false)
+				if(rMsg.errorMsgType == RegEnumErr.NO_ERROR && status != false)
 				{
 					// build a message which will be sent over the network
 					string hl7MessageBuilt = _MBE.buildMessage(rMsg);
@@ -2013,7 +2009,7 @@ namespace RegistryInterface
 				RegistryMessage rMsg = new RegistryMessage();
 				rMsg.destinationIP = splitString[0];
 				rMsg.sourceIP = GetLocalIP();
-				rMsg.messageType = RegEnumMsg.RollbackReq;
+				rMsg.messageType = RegEnumMsg.ROLLBACK_REQUEST;
 				rMsg.operationID = getOpID();
 				rMsg.regkeyObject.keyName = keyName;
 				rMsg.regkeyObject.destinationIP = splitString[0];
@@ -2022,7 +2018,7 @@ namespace RegistryInterface
 				rMsg.sourceIP += ":" + portString[1];
 				rMsg.destinationIP += ":" + splitString[1];
 
-				if(rMsg.errorMsgType == RegEnumErr.NoError && status != false)
+				if(rMsg.errorMsgType == RegEnumErr.NO_ERROR && status != false)
 				{
 					// build a message which will be sent over the network
 					string hl7MessageBuilt = _MBE.buildMessage(rMsg);
@@ -2144,10 +2140,10 @@ namespace RegistryInterface
 		private void formErrorMessage(ref RegistryMessage rMsg, string errText)
 		{
 			rMsg.errorText = errText;
-			if(rMsg.messageType == RegEnumMsg.BackupReq)
-				rMsg.errorMsgType = RegEnumErr.backupSendError;
-			else if(rMsg.messageType == RegEnumMsg.BackupRep)
-				rMsg.errorMsgType = RegEnumErr.backupRecvError;
+			if(rMsg.messageType == RegEnumMsg.BACKUP_REQUEST)
+				rMsg.errorMsgType = RegEnumErr.BACKUP_REQUEST_ERROR;
+			else if(rMsg.messageType == RegEnumMsg.BACKUP_REPLY)
+				rMsg.errorMsgType = RegEnumErr.BACKUP_REPLY_ERROR;
 		}
 
 		private string formErrorString(ref RegistryMessage rmsg)

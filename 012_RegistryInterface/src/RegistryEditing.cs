@@ -1,5 +1,4 @@
 using System;
-using FileIOLibrary;
 
 
 namespace RegistryInterface
@@ -62,13 +61,13 @@ namespace RegistryInterface
 					_keyName = keyName;
 					_IP = rm.destinationIP;
 				}
-				if(rm.messageType==RegEnumMsg.REG_GET_VALUE)
+				if(rm.messageType==RegEnumMsg.RETRIEVE_VALUES_REQUEST)
 				{
 					rm.regkeyObject.keyName = _keyName;
 					return true;
 				}
 				//this is request msg
-				else if (rm.messageType == RegEnumMsg.REG_REQUEST_VALUE)
+				else if (rm.messageType == RegEnumMsg.RETRIEVE_VALUES_REPLY)
 				{
 					string[] config = _keyName.Split('\\');//contains key hive name,key name ,value name
 					Microsoft.Win32.RegistryKey rkey = Microsoft.Win32.Registry.LocalMachine;
@@ -115,7 +114,7 @@ namespace RegistryInterface
 					}
 					catch(Exception e)
 					{
-						rm.errorMsgType = RegEnumErr.REG_ERR_INVALID_KEYNAME; 
+						rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR; 
 						return false;
 					}
 					return true;
@@ -145,13 +144,13 @@ namespace RegistryInterface
 					_keyName = keyName;
 					_IP = rm.destinationIP;
 				}
-				if(rm.messageType==RegEnumMsg.REG_GET_CHILDREN)
+				if(rm.messageType==RegEnumMsg.RETRIEVE_CHILDREN_REQUEST)
 				{
 					rm.regkeyObject.keyName = _keyName;
 					return true;
 				}
 				//this is request msg
-				else if (rm.messageType == RegEnumMsg.REG_REQUEST_CHILDREN)
+				else if (rm.messageType == RegEnumMsg.RETRIEVE_CHILDREN_REPLY)
 				{
 					string[] config = _keyName.Split('\\');//contains key hive name,key name ,value name
 					Microsoft.Win32.RegistryKey rkey = Microsoft.Win32.Registry.ClassesRoot;
@@ -174,7 +173,7 @@ namespace RegistryInterface
 					}
 					catch(Exception  e)
 					{
-						rm.errorMsgType = RegEnumErr.REG_ERR_INVALID_KEYNAME; 
+						rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR; 
 						rkey.Close();
 						return false;
 					}
@@ -200,13 +199,11 @@ namespace RegistryInterface
 					return false;
 				if(rm==null)
 					return false;
-				if(rm.messageType == RegEnumMsg.REG_EDIT_KEY)
-					return false;
 				this._fileName = fileName;
 				this._keyName = ValidityChecker.getKeyfromFileName(fileName);
 				try
 				{
-					if(rm.messageType==RegEnumMsg.REG_EDIT_VALUES)
+					if(rm.messageType==RegEnumMsg.MATCH_REPLY)
 					{
 						//messagetype is edit-value write the orginal registry to 
 						//out backup file 
@@ -296,7 +293,7 @@ namespace RegistryInterface
 				//used for getting request_key
 				_fileName = this.getfileName(rm.destinationIP,keyName.keyName,rm.sourceIP ,rm.operationID ,"rbk");
 				//method deals with edit_values
-				if(rm.messageType == RegEnumMsg.REG_EDIT_VALUES)
+				if(rm.messageType == RegEnumMsg.MATCH_REPLY)
 				{
 					try
 					{
@@ -330,7 +327,7 @@ namespace RegistryInterface
 						return false;
 					}
 				}
-				else if(rm.messageType == RegEnumMsg.REG_REQUEST_KEY)
+				else if(rm.messageType == RegEnumMsg.MATCH_REQUEST)
 				{
 					//take the key and make regobject
 					try
@@ -384,7 +381,7 @@ namespace RegistryInterface
 				_keyName = config[0] + "\\" + valueKey;
 			
 				_fileName = this.getfileName(rm.destinationIP,config[0] +"\\"+valueKey ,rm.sourceIP,rm.operationID ,"rbk");
-				if (rm.messageType == RegEnumMsg.REG_EDIT_VALUES)
+				if (rm.messageType == RegEnumMsg.MATCH_REPLY)
 				{
 					try
 					{
@@ -421,7 +418,7 @@ namespace RegistryInterface
 						return false;
 					}
 				}
-				if(rm.messageType == RegEnumMsg.REG_REQUEST_KEY)
+				if(rm.messageType == RegEnumMsg.MATCH_REQUEST)
 				{
 					rm.regkeyObject.entryNames.Add(entryName);
 					rm.regkeyObject.entryValues.Add(entryValue);

@@ -4,6 +4,28 @@ using System.Collections;
 namespace ReportingMessageRef
 {
     /// <summary>
+    /// Numbers a reporting message carries in MsgFrom and MsgType, as recvThread reads them:
+    /// MsgFrom 1 file transfer, 2 registry, 3 script, 4 communication; MsgType 1 error, 2 log.
+    /// </summary>
+    public enum MSG_SIZES
+    {
+        ERROR = 1,
+        INFO = 2,
+        COMM_LIB = 4
+    }
+
+    public enum UISENDERS
+    {
+        Registry = 2
+    }
+
+    public enum MessageType
+    {
+        eERROR = 1,
+        eLOG = 2
+    }
+
+    /// <summary>
     /// Base for objects exchanged between machines; getObjectType returns a tag that lets a
     /// receiver tell the concrete kind apart.
     /// </summary>
