@@ -77,8 +77,8 @@ namespace FileTransfer
                 if (baseDir[baseDir.Length - 1] != '\\')
                     baseDir += "\\";
                 baseDir = Path.GetFullPath(baseDir);
-                if (baseDir[baseDir.Length - 1] != '\\')
-                    baseDir += "\\";
+                if (baseDir[baseDir.Length - 1] != Path.DirectorySeparatorChar)
+                    baseDir += Path.DirectorySeparatorChar;
                 string target = Path.GetFullPath(fullName);
                 return target.Length > baseDir.Length &&
                     target.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
