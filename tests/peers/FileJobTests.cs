@@ -84,5 +84,64 @@ namespace P2PCS.Tests
             waitForLog("RollBack operation on  " + remote + "  is Successful");
             Assert.Equal(before, listing(remote));
         }
+    
+        [Fact]
+        public void CopiesRemoteToLocalAndRollsBackLocally()
+        {
+            string local = folder(peers.DirA, "pullL", "keep.txt", "a.txt");
+            string[] before = listing(local);
+            string remote = folder(peers.DirB, "pullR", "a.txt", "b.txt", "c.txt");
+            File.AppendAllText(Path.Combine(remote, "a.txt"), " changed");
+            setUp(local, remote, "a.txt b.txt");
+            peers.Click("Copy files R->L");
+            peers.Answer("COPY R->L", true);
+            waitForLog("Remote to local copy operation completed");
+            Assert.Equal(File.ReadAllText(Path.Combine(remote, "a.txt")), File.ReadAllText(Path.Combine(local, "a.txt")));
+            Assert.Equal(File.ReadAllText(Path.Combine(remote, "b.txt")), File.ReadAllText(Path.Combine(local, "b.txt")));
+            Assert.Equal(3, listing(local).Length);
+
+            peers.Click("Roll back local folder");
+            waitForLog("RollBack Completed on " + local);
+            Assert.Equal(before, listing(local));
+        }
+
+        [Fact]
+        public void MatchesBothWays()
+        {
+            string local = folder(peers.DirA, "matchL", "x.txt", "y.txt", "z.txt");
+            string remote = folder(peers.DirB, "matchR", "old.txt", "x.txt");
+            setUp(local, remote, "x.txt y.txt");
+            peers.Click("Match folder L->R");
+            Assert.Contains("deleted\r\n\r\nold.txt", peers.Answer("MATCH L->R", true));
+            waitForLog("match operation on " + remote + "  is Successful");
+            Assert.Equal(new[] { "x.txt", "y.txt" }, Directory.GetFiles(remote).Select(Path.GetFileName).OrderBy(n => n).ToArray());
+            Assert.Equal(File.ReadAllText(Path.Combine(local, "y.txt")), File.ReadAllText(Path.Combine(remote, "y.txt")));
+
+            File.WriteAllText(Path.Combine(remote, "w.txt"), "w");
+            setUp(local, remote, "w.txt");
+            peers.Click("Match folder R->L");
+            peers.Answer("MATCH R->L", true);
+            waitForLog("Remote to local match operation completed");
+            Assert.Equal(new[] { "w.txt=1" }, listing(local));
+        }
+
+        [Fact]
+        public void CopyOfAMissingNameFailsAndChangesNothing()
+        {
+            string local = folder(peers.DirA, "missL", "here.txt");
+            string remote = folder(peers.DirB, "missR", "there.txt");
+            string[] remoteBefore = listing(remote), localBefore = listing(local);
+            setUp(local, remote, "here.txt gone.txt");
+            peers.Click("Copy files L->R");
+            peers.Answer("COPY L->R", true);
+            waitForLog("File Copy Operation Failed..One or more files could not be found on source machine.");
+
+            setUp(local, remote, "gone.txt");
+            peers.Click("Copy files R->L");
+            peers.Answer("COPY R->L", true);
+            waitForLog("Error: Could not read gone.txt");
+            Assert.Equal(remoteBefore, listing(remote));
+            Assert.Equal(localBefore, listing(local));
+        }
     }
 }
