@@ -1590,6 +1590,10 @@ namespace RegistryInterface
 				{
 					string msgg = "Backup Operation Failed: due to protected key or invalid file path ";
 					SendMessageToReporting(1, msgg);
+					// reply to the requester with the error
+					rMsg.messageType = RegEnumMsg.BACKUP_REPLY;
+					rMsg.destinationIP = splitString1[0];
+					rMsg.sourceIP = splitString[0];
 				}
 
 				rMsg.destinationIP = rMsg.destinationIP + ":" + splitString1[1];

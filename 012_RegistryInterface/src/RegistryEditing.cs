@@ -465,7 +465,7 @@ namespace RegistryInterface
 			if(! this._regRollback.SaveLocalRollbackInfo(  getfileName(srcip,keyName,srcip ,opId ,"rbk"),keyName) )
 				return false;
 			Microsoft.Win32.RegistryKey rkey = Microsoft.Win32.Registry.ClassesRoot;
-			string[] config = _keyName.Split('\\');//contains key hive name,key name 
+			string[] config = keyName.Split('\\');//contains key hive name,key name 
 			rkey = getRootKey(config[0]);
 			string valueKey ="";
 			for(int i=1;i<config.Length;i++)
@@ -549,7 +549,11 @@ namespace RegistryInterface
 			{
 				for(int i=0;i<entryNames.Length;i++)
 				{
-					ourkey.SetValue(entryNames[i],entryValues[i]);
+					int type = getType(entryValues[i]);
+					if(type != -1)
+						ourkey.SetValue(entryNames[i],type);
+					else
+						ourkey.SetValue(entryNames[i],entryValues[i]);
 				}
 			}
 			catch(Exception e)
