@@ -80,7 +80,7 @@ namespace ScriptModule
 				ArrayList validscriptlist=new ArrayList();
 
 				for(int i=0;i<scriptlist.Length;i++)
-					if(this.PreCheckScript(scriptlist[i]))
+					if(this.PreCheckScript(scriptlist[i]) && this.CheckScript(scriptlist[i]))
 						validscriptlist.Add(Path.GetFullPath(scriptlist[i]));
 					else
 						ErrorHdlr(scriptlist[i]+" File is not a Valid Script File.");
@@ -111,9 +111,9 @@ namespace ScriptModule
 			wrapper=new ScriptWrapper(filename.Substring(0,filename.Length-3));
 			sr=new ScriptReader();
 
-			// A name with no backslash is resolved against the directory from the last successful
+			// A name with no path separator is resolved against the directory from the last successful
 			// RetrieveScripts call. If that call never ran, the path becomes "\\" plus the name.
-			int slashindex=filename.LastIndexOf("\\");
+			int slashindex=filename.LastIndexOfAny(new char[]{'\\','/'});
 
 			if(slashindex==-1)
 				filename=_Scriptdir+"\\"+filename;
@@ -152,7 +152,7 @@ namespace ScriptModule
 				return false;
 			}
 
-			int index=filename.LastIndexOf("\\");
+			int index=filename.LastIndexOfAny(new char[]{'\\','/'});
 
 			sw=new ScriptWriter();
 			if(index==-1)

@@ -763,7 +763,7 @@ namespace RegistryInterface
 			{
 				// removing the ~REG directory
 				string currDir = System.IO.Directory.GetCurrentDirectory();
-				string[] splitString0 = currDir.Split('\\');
+				string[] splitString0 = currDir.Split('\\', '/');
 				if(splitString0[splitString0.Length-1] == "~REG")
 					System.IO.Directory.SetCurrentDirectory("..");
 				fileName = System.IO.Path.GetFileName(fileName);
@@ -1745,7 +1745,7 @@ namespace RegistryInterface
 			try
 			{
 				string currDir = System.IO.Directory.GetCurrentDirectory();
-				string[] splitString0 = currDir.Split('\\');
+				string[] splitString0 = currDir.Split('\\', '/');
 				if(splitString0[splitString0.Length-1] == "~REG")
 					System.IO.Directory.SetCurrentDirectory("..");
 				if(splitString0[splitString0.Length-1] == "~RBK")
@@ -1918,7 +1918,7 @@ namespace RegistryInterface
 			try
 			{
 				string currDir = System.IO.Directory.GetCurrentDirectory();
-				string[] splitString0 = currDir.Split('\\');
+				string[] splitString0 = currDir.Split('\\', '/');
 
 				if(splitString0[splitString0.Length-1] == "~REG")
 					System.IO.Directory.SetCurrentDirectory("..");

@@ -108,6 +108,22 @@ namespace P2PCS.Tests
             onWindow(() => { ((Button)find(Window, c => c is Button && c.Text == button)).PerformClick(); return 0; });
         }
 
+        public void Check(string checkBox, bool on)
+        {
+            onWindow(() => ((CheckBox)find(Window, c => c is CheckBox && c.Text == checkBox)).Checked = on);
+        }
+
+        /// <summary>Selects the item of the scripts list that ends with the name; false when none does.</summary>
+        public bool SelectScript(string name)
+        {
+            return onWindow(() =>
+            {
+                ListBox list = (ListBox)find(Window, c => c is ListBox);
+                list.SelectedItem = list.Items.Cast<string>().FirstOrDefault(i => i.EndsWith(name));
+                return list.SelectedItem != null;
+            });
+        }
+
         /// <summary>Waits for the confirmation box with this title, returns its text and answers it.</summary>
         public string Answer(string title, bool yes)
         {
