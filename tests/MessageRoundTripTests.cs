@@ -12,11 +12,22 @@ using Xunit;
 
 namespace P2PCS.Tests
 {
+    /// <summary>
+    /// One peer's parts, joined as the window joins them; the message queues are static, so the
+    /// tests that use them run one at a time.
+    /// </summary>
+    public static class Parts
+    {
+        public static readonly ReportingRecvQueue.BlockingQueue queue = new ReportingRecvQueue.BlockingQueue();
+        public static readonly FileController files = new FileController(queue, new FtpRegCom());
+        public static readonly RegistryController registry = new RegistryController(new FtpRegCom(), queue, files);
+    }
+
+    [Collection("parts")]
     public class MessageRoundTripTests
     {
-        static readonly ReportingRecvQueue.BlockingQueue queue = new ReportingRecvQueue.BlockingQueue();
-        static readonly FileController files = new FileController(queue, new FtpRegCom());
-        static readonly RegistryController registry = new RegistryController(new FtpRegCom(), queue, files);
+        static readonly ReportingRecvQueue.BlockingQueue queue = Parts.queue;
+        static readonly RegistryController registry = Parts.registry;
 
         // What the communication layer delivers to the peer for a message queued by send().
         static MessageExtractor deliver(string destination)
