@@ -128,7 +128,8 @@ namespace P2PCS.Tests
         public string Answer(string title, bool yes)
         {
             Form box = null;
-            WaitFor(() => (box = onWindow(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title))) != null);
+            WaitFor(() => (box = onWindow(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title))) != null, 30,
+                () => string.Join(", ", onWindow(() => Application.OpenForms.Cast<Form>().Select(f => f.Text).ToArray())));
             string text = onWindow(() => (string)box.GetType().GetField("msgbox_text",
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box));
             onWindow(() => { ((Button)find(box, c => c is Button && c.Text == (yes ? "Yes" : "No"))).PerformClick(); return 0; });
