@@ -142,11 +142,19 @@ namespace P2PCS
             box.Multiline = true;
             box.ReadOnly = true;
             box.ScrollBars = ScrollBars.Vertical;
-            box.Dock = DockStyle.Fill;
-            GroupBox group = new GroupBox() { Text = title, Dock = DockStyle.Fill };
-            group.Controls.Add(box);
-            parent.Controls.Add(group);
+            addTitled(parent, title, box);
             return box;
+        }
+
+        static void addTitled(Control parent, string title, Control content)
+        {
+            TableLayoutPanel group = new TableLayoutPanel() { ColumnCount = 1, RowCount = 2, Dock = DockStyle.Fill };
+            group.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            group.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
+            group.Controls.Add(new Label() { Text = title, AutoSize = true });
+            content.Dock = DockStyle.Fill;
+            group.Controls.Add(content);
+            parent.Controls.Add(group);
         }
 
         void addButton(string text, EventHandler click)
@@ -207,10 +215,8 @@ namespace P2PCS
             boxes.RowStyles.Add(new RowStyle(SizeType.Percent, 50));
             boxes.RowStyles.Add(new RowStyle(SizeType.Percent, 50));
             results = addLog(boxes, "Results");
-            GroupBox scriptGroup = new GroupBox() { Text = "Valid scripts", Dock = DockStyle.Fill };
-            scripts = new ListBox() { Dock = DockStyle.Fill };
-            scriptGroup.Controls.Add(scripts);
-            boxes.Controls.Add(scriptGroup);
+            scripts = new ListBox();
+            addTitled(boxes, "Valid scripts", scripts);
             fileLog = addLog(boxes, "File transfer log");
             TableLayoutPanel logs = new TableLayoutPanel() { ColumnCount = 1, RowCount = 2, Dock = DockStyle.Fill };
             logs.RowStyles.Add(new RowStyle(SizeType.Percent, 50));

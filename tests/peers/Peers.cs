@@ -83,12 +83,10 @@ namespace P2PCS.Tests
             return null;
         }
 
-        /// <summary>The text box that follows the label, or the text box inside the group box.</summary>
+        /// <summary>The text box that follows the label.</summary>
         TextBox box(string label)
         {
-            Control labelled = find(Window, c => c.Text == label);
-            if (labelled is GroupBox)
-                return (TextBox)labelled.Controls[0];
+            Control labelled = find(Window, c => c is Label && c.Text == label);
             Control.ControlCollection siblings = labelled.Parent.Controls;
             return (TextBox)siblings[siblings.IndexOf(labelled) + 1];
         }
