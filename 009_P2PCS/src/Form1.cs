@@ -308,8 +308,7 @@ namespace P2PCS
         void confirmFileTask(object sender, string msg, string sourceip, string destip, string sourcepath, string destpath,
             ArrayList sourcefiles, string command, string type, bool script)
         {
-            show(msg);
-            if (MessageBox.Show(msg, type + " " + command, MessageBoxButtons.YesNo) != DialogResult.Yes)
+            if (!confirmed(msg, type + " " + command))
                 return;
             string what = type == "COPY" ? "Copy" : "Match";
             ITask task;
@@ -318,6 +317,13 @@ namespace P2PCS
             else
                 task = new FTask(destip, sourceip, destpath, sourcepath, "R" + what + "L", split(fileNames));
             runOrRecord(task, script);
+        }
+
+        /// <summary>Shows the comparison report and asks whether the task is to go ahead.</summary>
+        bool confirmed(string report, string title)
+        {
+            show(report);
+            return MessageBox.Show(report, title, MessageBoxButtons.YesNo) == DialogResult.Yes;
         }
 
         void runOrRecord(ITask task, bool script)
@@ -381,8 +387,7 @@ namespace P2PCS
         void confirmRegTask(object sender, string info, string path, string sourceip, string destip, RegKeyObject k,
             ArrayList names, string command, string type, bool script)
         {
-            show(info);
-            if (MessageBox.Show(info, type + " " + command, MessageBoxButtons.YesNo) != DialogResult.Yes)
+            if (!confirmed(info, type + " " + command))
                 return;
             string[] values = new string[k.entryNames.Count];
             for (int i = 0; i < values.Length; i++)

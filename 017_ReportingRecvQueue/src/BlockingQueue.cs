@@ -43,23 +43,17 @@ namespace ReportingRecvQueue
         /// </summary>
         public IObject deQ()
         {
-            int count;
-
-            lock (que)
+            while (true)
             {
-                count = que.Count;
-            }
-            if (count < 1)
-            {
-                arEvent.Reset();   // writer set signal after enqueue
+                lock (que)
+                {
+                    if (que.Count > 0)
+                        return (IObject)que.Dequeue();
+                }
+                // A signal set by an enQ that came before this wait wakes it at once; the loop
+                // then rechecks the queue, so an old signal finds nothing and waits again.
                 arEvent.WaitOne(); // wait until someone does enq
             }
-            IObject msg; 
-            lock (que)
-            {
-                msg = (IObject)que.Dequeue();
-            }
-            return msg;
         }
 
         /// <summary>

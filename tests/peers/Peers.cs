@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -34,7 +33,7 @@ namespace P2PCS.Tests
             start.WorkingDirectory = DirB;
             start.UseShellExecute = false;
             peerB = Process.Start(start);
-            WaitFor(() => { try { new TcpClient(PeerB.Split(':')[0], PortB).Close(); return true; } catch { return false; } }, 60);
+            WaitForStart(DirB);
 
             Directory.SetCurrentDirectory(DirA);
             ManualResetEvent shown = new ManualResetEvent(false);
@@ -53,6 +52,12 @@ namespace P2PCS.Tests
         public void Dispose()
         {
             peerB.Kill();
+        }
+
+        /// <summary>A peer has started once its window has opened its logs, after its server is up.</summary>
+        public static void WaitForStart(string peerDir)
+        {
+            WaitFor(() => File.Exists(Path.Combine(peerDir, "log", "FT.log")), 60);
         }
 
         public static void WaitFor(Func<bool> condition, int seconds = 30, Func<string> seen = null)
@@ -127,7 +132,8 @@ namespace P2PCS.Tests
         {
             Form box = null;
             WaitFor(() => (box = onWindow(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title))) != null, 30,
-                () => string.Join(", ", onWindow(() => Application.OpenForms.Cast<Form>().Select(f => f.Text).ToArray())));
+                () => string.Join(", ", onWindow(() => Application.OpenForms.Cast<Form>().Select(f => f.Text).ToArray()))
+                    + " | " + Text("File transfer log") + " | " + Text("Registry log") + " | " + Text("Script log"));
             string text = onWindow(() => (string)box.GetType().GetField("msgbox_text",
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box));
             onWindow(() => { ((Button)find(box, c => c is Button && c.Text == (yes ? "Yes" : "No"))).PerformClick(); return 0; });

@@ -73,7 +73,8 @@ namespace P2PCS.Tests
             start.WorkingDirectory = dirC;
             start.UseShellExecute = false;
             Process peerC = Process.Start(start);
-            Peers.WaitFor(() => listening(peers.LocalIP, PortC), 60);
+            Peers.WaitForStart(dirC);
+            Assert.True(listening(peers.LocalIP, PortC));
 
             peers.Set("Remote peer (ip:port)", peers.LocalIP + ":" + PortC);
             peers.Set("Local folder", local);
