@@ -198,10 +198,10 @@ namespace P2PCS
             addButton("Copy values R->L", delegate { requestRegCompare("<GETCOPY>", "R->L"); });
             addButton("Match key L->R", delegate { requestRegCompare("<GETMATCH>", "L->R"); });
             addButton("Match key R->L", delegate { requestRegCompare("<GETMATCH>", "R->L"); });
-            addButton("Back up key", delegate { inBackground(delegate { registryController.backUp(keyName.Text, remotePeer.Text); }); });
-            addButton("Restore key", delegate { inBackground(delegate { registryController.restoreKey(regFile.Text, remotePeer.Text); }); });
-            addButton("Roll back key", delegate { inBackground(delegate { registryController.rollBack(keyName.Text, remotePeer.Text); }); });
-            addButton("Roll back to startup", delegate { inBackground(delegate { registryController.rollbackToStartupState(); }); });
+            addButton("Back up key", delegate { startThread(delegate { registryController.backUp(keyName.Text, remotePeer.Text); }); });
+            addButton("Restore key", delegate { startThread(delegate { registryController.restoreKey(regFile.Text, remotePeer.Text); }); });
+            addButton("Roll back key", delegate { startThread(delegate { registryController.rollBack(keyName.Text, remotePeer.Text); }); });
+            addButton("Roll back to startup", delegate { startThread(delegate { registryController.rollbackToStartupState(); }); });
             addButton("List scripts", listScripts);
             addButton("Load script", loadScript);
             addButton("Run script", runScript);
@@ -228,11 +228,6 @@ namespace P2PCS
             Controls.Add(boxes);
             Controls.Add(buttons);
             Controls.Add(fields);
-        }
-
-        static void inBackground(ThreadStart work)
-        {
-            startThread(work);
         }
 
         // ---------------------------------------------------------------- files
@@ -434,7 +429,7 @@ namespace P2PCS
         void runScript(object sender, EventArgs e)
         {
             ArrayList tasks = loadedTasks;
-            inBackground(delegate
+            startThread(delegate
             {
                 foreach (ITask task in tasks)
                     cloner.ExecuteTask(task);
