@@ -184,16 +184,16 @@ namespace P2PCS
             scriptName = addField(fields, "Script name", "");
 
             buttons = new FlowLayoutPanel() { Dock = DockStyle.Top, AutoSize = true };
-            addButton("Remote subfolders", requestSubdirs);
-            addButton("Remote files", requestFiles);
+            addButton("Remote subfolders", delegate { requestListing("Subdirs"); });
+            addButton("Remote files", delegate { requestListing("Files"); });
             addButton("Copy files L->R", delegate { requestFileCompare("<COPY REQUEST>", "L->R"); });
             addButton("Copy files R->L", delegate { requestFileCompare("<COPY REQUEST>", "R->L"); });
             addButton("Match folder L->R", delegate { requestFileCompare("<MATCH REQUEST>", "L->R"); });
             addButton("Match folder R->L", delegate { requestFileCompare("<MATCH REQUEST>", "R->L"); });
             addButton("Roll back remote folder", rollBackRemoteFolder);
             addButton("Roll back local folder", rollBackLocalFolder);
-            addButton("Subkeys", requestSubkeys);
-            addButton("Values", requestValues);
+            addButton("Subkeys", delegate { requestKey("<GETCHILDREN>"); });
+            addButton("Values", delegate { requestKey("<GETVALUES>"); });
             addButton("Copy values L->R", delegate { requestRegCompare("<GETCOPY>", "L->R"); });
             addButton("Copy values R->L", delegate { requestRegCompare("<GETCOPY>", "R->L"); });
             addButton("Match key L->R", delegate { requestRegCompare("<GETMATCH>", "L->R"); });
@@ -245,19 +245,12 @@ namespace P2PCS
             return record.Checked ? "Script" : "";
         }
 
-        void requestSubdirs(object sender, EventArgs e)
+        /// <summary>Asks for the remote folder's "Subdirs" or "Files".</summary>
+        void requestListing(string what)
         {
             ReportingMessage msg = new ReportingMessage();
             msg.setDestPath(remoteFolder.Text);
-            msg.setMsg("<REQUEST>Subdirs");
-            sendReport(msg);
-        }
-
-        void requestFiles(object sender, EventArgs e)
-        {
-            ReportingMessage msg = new ReportingMessage();
-            msg.setDestPath(remoteFolder.Text);
-            msg.setMsg("<REQUEST>Files");
+            msg.setMsg("<REQUEST>" + what);
             sendReport(msg);
         }
 
@@ -344,21 +337,19 @@ namespace P2PCS
             return rep;
         }
 
-        void requestSubkeys(object sender, EventArgs e)
+        /// <summary>
+        /// Asks for the key's subkeys or values; this peer's own are returned at once, a remote
+        /// peer's arrive through recvThread.
+        /// </summary>
+        void requestKey(string tag)
         {
-            RepRegKeyObject rep = regRequest("<GETCHILDREN>", "");
-            RegKeyObject key = registryController.getChildren(keyName.Text, remotePeer.Text, ref rep);
-            if (ValidityChecker.isLocalOperation(remotePeer.Text.Split(':')[0]))
-                showKey(this, keyName.Text, remotePeer.Text, key, "<GETCHILDREN>", false);
-        }
-
-        void requestValues(object sender, EventArgs e)
-        {
-            RepRegKeyObject rep = regRequest("<GETVALUES>", "");
+            RepRegKeyObject rep = regRequest(tag, "");
             rep.setSelectedNames(null);
-            RegKeyObject key = registryController.getValue(keyName.Text, remotePeer.Text, ref rep);
+            RegKeyObject key = tag == "<GETCHILDREN>"
+                ? registryController.getChildren(keyName.Text, remotePeer.Text, ref rep)
+                : registryController.getValue(keyName.Text, remotePeer.Text, ref rep);
             if (ValidityChecker.isLocalOperation(remotePeer.Text.Split(':')[0]))
-                showKey(this, keyName.Text, remotePeer.Text, key, "<GETVALUES>", false);
+                showKey(this, keyName.Text, remotePeer.Text, key, tag, false);
         }
 
         void requestRegCompare(string tag, string command)
