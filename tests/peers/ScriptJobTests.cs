@@ -46,6 +46,8 @@ namespace P2PCS.Tests
 
         string remote()
         {
+            if (!File.Exists(remoteFile()))
+                return "";
             return System.Xml.Linq.XElement.Load(remoteFile()).Element("value").Value;
         }
 
