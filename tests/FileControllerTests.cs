@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Communication;
 using FileMessageRef;
@@ -71,6 +72,70 @@ namespace P2PCS.Tests
             Assert.Equal("ackfail", ack.getObjType());
             Assert.Equal("Error: Could not write ../escaped.txt", ack.getError());
             Assert.False(File.Exists(Path.Combine(dir, "escaped.txt")));
+        }
+
+        [Fact]
+        public void AChunkThatCannotBeDecodedLeavesTheFileFreeForTheNext()
+        {
+            string time = DateTime.Now.ToString();
+            Assert.Equal(0, new FileRecv(dir, "x.bin").recvFile("not base64!", time));
+            Assert.Equal(1, new FileRecv(dir, "x.bin").recvFile(Convert.ToBase64String(new byte[] { 1 }), time));
+        }
+
+        // A file of the folder held open by another, so the folder cannot be backed up for a rollback.
+        FileStream hold()
+        {
+            File.WriteAllText(Path.Combine(dir, "held.txt"), "old");
+            return File.Open(Path.Combine(dir, "held.txt"), FileMode.Open, FileAccess.Read, FileShare.None);
+        }
+
+        static FileMessage chunk(FileMessage msg)
+        {
+            msg.setChunkCount(1);
+            msg.setTime(DateTime.Now.ToString());
+            msg.setFileData(Convert.ToBase64String(new byte[] { 1, 2 }));
+            return msg;
+        }
+
+        [Fact]
+        public void ACopyIntoAFolderThatCannotBeBackedUpIsRefused()
+        {
+            FileMessage msg = chunk(request("remote", 0, "new.txt"));
+            msg.setOperation_No(901);
+            msg.setDestDir(dir);
+            using (hold())
+            {
+                FileController.pushInQ(msg);
+                Assert.Equal("ackfail", sent().getObjType());
+            }
+            Assert.False(File.Exists(Path.Combine(dir, "new.txt")));
+        }
+
+        [Fact]
+        public void ACopyFromTheOtherPeerIntoAFolderThatCannotBeBackedUpIsLoggedAsFailed()
+        {
+            Parts.files.copyFiles("local", "/there", dir, "10.0.0.1:7070", "10.0.0.2:7071", new[] { "new.txt" });
+            Task<string> asked = Task.Run(() => MessageSender.deQSendQ());
+            Assert.True(asked.Wait(10000), "nothing sent");
+            // the other peer's answer: the file's one chunk
+            FileMessage answer = chunk(request("local", 0, "new.txt"));
+            answer.setOperation_No(int.Parse(Regex.Match(asked.Result, "<Number>(\\d+)</Number>").Groups[1].Value));
+            answer.setSourceIp("10.0.0.2:7071");
+            answer.setDestIp("10.0.0.1:7070");
+            answer.setDestDir(dir);
+            using (hold())
+            {
+                FileController.pushInQ(answer);
+                Task<string> log = Task.Run(() =>
+                {
+                    string next;
+                    while (!(next = ((ReportingMessage)Parts.queue.deQ()).getMsg()).StartsWith("Remote to local"))
+                        ;
+                    return next;
+                });
+                Assert.True(log.Wait(10000));
+                Assert.Equal("Remote to local copy operation failed ", log.Result);
+            }
         }
 
         [Fact]

@@ -40,6 +40,29 @@ namespace P2PCS.Tests
         }
 
         [Fact]
+        public void AMsgWithoutAttributesIsSkipped()
+        {
+            MessageExtractor extractor = new MessageExtractor(queue, registry);
+            Assert.Null(Record.Exception(() => extractor.processMessage("Message::<Msg><SourceIP /></Msg>")));
+        }
+
+        [Fact]
+        public void ABatchKeepsTheMessagesItTookAndMarksOnlyTheRest()
+        {
+            MessageSender.enQSendQ(new[] { "one", "two" });
+            Assert.Equal(new[] { "one", "two", "ErrorX!" }, MessageSender.deQSendQ(3));
+        }
+
+        [Fact]
+        public void ANewFtpRegComKeepsTheTransferHistory()
+        {
+            FtpRegCom first = new FtpRegCom();
+            first.FileSent("k.reg", "10.0.0.2", "10.0.0.1", "to", "from");
+            new FtpRegCom();
+            Assert.True(first.IsFileSent("k.reg", "10.0.0.2", "10.0.0.1", "to", "from"));
+        }
+
+        [Fact]
         public void FileMessageRoundTrip()
         {
             FileMessage msg = new FileMessage();

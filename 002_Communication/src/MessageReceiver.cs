@@ -48,11 +48,12 @@ namespace Communication
     // deQ Methods
     public static string deQReceiveQ()
     {
-      while (ReceiveQ.Count == 0)
-        Thread.Sleep(100);
       Monitor.Enter(ReceiveQ);
       try
       {
+        // The count is checked under the lock, and Wait gives the lock up while it sleeps.
+        while (ReceiveQ.Count == 0)
+          Monitor.Wait(ReceiveQ, 100);
         return (string)ReceiveQ.Dequeue();
       }
       catch
@@ -68,17 +69,19 @@ namespace Communication
     public static string[] deQReceiveQ(int Num)
     {
       string[] MsgArray = new string[Num];
-      while (ReceiveQ.Count == 0)
-        Thread.Sleep(100);
+      int Index = 0;
       Monitor.Enter(ReceiveQ);
       try
       {
-        for (int Index = 0; Index < Num; Index++)
+        while (ReceiveQ.Count == 0)
+          Monitor.Wait(ReceiveQ, 100);
+        for (; Index < Num; Index++)
           MsgArray[Index] = (string)ReceiveQ.Dequeue();
       }
       catch
       {
-        for (int Index = 0; Index < Num; Index++)
+        // Only the places past the last message taken are marked as errors.
+        for (; Index < Num; Index++)
           MsgArray[Index] = "ErrorX!";
       }
       finally

@@ -47,12 +47,12 @@ namespace Communication
     // deQ Methods
     public static string deQSendQ()
     {
-      while (SendQ.Count == 0)
-        Thread.Sleep(100);
-      
       Monitor.Enter(SendQ);
       try
       {
+        // The count is checked under the lock, and Wait gives the lock up while it sleeps.
+        while (SendQ.Count == 0)
+          Monitor.Wait(SendQ, 100);
         return (string)SendQ.Dequeue();
       }
       catch 
@@ -68,18 +68,19 @@ namespace Communication
     public static string[] deQSendQ(int Num)
     {
       string[] MsgArray = new string[Num];
-      while(SendQ.Count == 0)
-        Thread.Sleep(100);
-
+      int Index = 0;
       Monitor.Enter(SendQ);
       try
       {
-        for (int Index = 0; Index < Num; Index++)
+        while (SendQ.Count == 0)
+          Monitor.Wait(SendQ, 100);
+        for (; Index < Num; Index++)
           MsgArray[Index] = (string)SendQ.Dequeue();
       }
       catch
       {
-        for (int Index = 0; Index < Num; Index++)
+        // Only the places past the last message taken are marked as errors.
+        for (; Index < Num; Index++)
           MsgArray[Index] = "ErrorX!";
       }
       finally

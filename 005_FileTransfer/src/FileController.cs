@@ -324,14 +324,14 @@ namespace FileTransfer
 				int no = sendobj.getNoChunks();
 				if(no  != -1)
 				{
-					string sip = temp_ftrans.getSourceIp();
-					string dip = temp_ftrans.getDestIp();
+					string sip = ftrans.getSourceIp();
+					string dip = ftrans.getDestIp();
 
 					for(int chunk=0;chunk<no;chunk++)
 					{ 
 						//clone an object before giving it to FileSend.SendFile()
 						FileMessage  clone_ftrans = new FileMessage();
-						clone_ftrans = ftrans;
+						clone_ftrans = temp_ftrans;
 
 						//Set the default file data as an empty string
 						clone_ftrans.setFileData("");
@@ -377,7 +377,8 @@ namespace FileTransfer
 			
 			if(type == "local")
 			{
-				fileNames_toUse = new string[fileNames.Length ];
+				//all the names go to the remote end as one pattern string
+				fileNames_toUse = new string[1];
 
 				foreach (string s in fileNames)
 				{
@@ -449,7 +450,8 @@ namespace FileTransfer
 			
 			if(type == "local")
 			{
-				fileNames_toUse = new string[fileNames.Length ];
+				//all the names go to the remote end as one pattern string
+				fileNames_toUse = new string[1];
 
 				foreach (string s in fileNames)
 				{
@@ -498,7 +500,7 @@ namespace FileTransfer
 
 				obj.setFileName(f);
 				obj.setType(type); 
-				obj.setOperationType("copy");
+				obj.setOperationType("match");
 				obj.setObjType("filetransfer");
 				
 
@@ -703,6 +705,7 @@ namespace FileTransfer
 				//send the file names to the remote host on which the files would be resolved
 				fileNames_toUse  = fileNames;
 				opinfo = new L_OperationInfo(destIp,fileNames_toUse.Length,fileNames_toUse,"filetransfer","match");
+				opinfo.RecordDestDir(destdir);
 			}
 
 
@@ -872,8 +875,9 @@ namespace FileTransfer
 				backupdir = rback.createRollBackDirectory(rop.getDestDir(),ftrans.getDestIp());
 
 
-			//copy the desdirectory to the backup directory
-			rback.copyDir(rop.getDestDir(),backupdir);
+			//copy the desdirectory to the backup directory, without which there is no rollback
+			if(rback.copyDir(rop.getDestDir(),backupdir) == false)
+				return false;
 	
 
 
@@ -1225,7 +1229,10 @@ namespace FileTransfer
 				DeleteTimer(opno);
 
 				//finally remove the table entry
-				Hlocal.Remove(opno);
+				lock(Hlocal)
+				{
+					Hlocal.Remove(opno);
+				}
 				
 			}
 			
@@ -1340,10 +1347,11 @@ namespace FileTransfer
 						}
 						else
 						{
-							completeFileTransferBackup(ftrans);														
-
 							//call out log function that logs a message
-							LogMessage("Remote to local " + ftrans.getOperationType()+ " operation completed ");
+							if(completeFileTransferBackup(ftrans) == true)
+								LogMessage("Remote to local " + ftrans.getOperationType()+ " operation completed ");
+							else
+								LogMessage("Remote to local " + ftrans.getOperationType()+ " operation failed ");
 								
 						}
 

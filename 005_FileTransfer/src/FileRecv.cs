@@ -128,11 +128,17 @@ namespace FileTransfer
 		{
 			if(OpenForWrite() && Encodedbinary != null)
 			{
-				byte[] outVal = Convert.FromBase64String(Encodedbinary);
-				fs.Seek(fs.Length, SeekOrigin.Begin);			
-				fs.Write(outVal,0,outVal.Length);
-                fs.Flush();
-				fs.Close();
+				try
+				{
+					byte[] outVal = Convert.FromBase64String(Encodedbinary);
+					fs.Seek(fs.Length, SeekOrigin.Begin);
+					fs.Write(outVal,0,outVal.Length);
+					fs.Flush();
+				}
+				finally
+				{
+					fs.Close();
+				}
 			}
 			else
 			{

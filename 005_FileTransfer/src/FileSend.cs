@@ -105,12 +105,18 @@ namespace FileTransfer
 					size = (fs.Length - (num* chunksize));
 				else
 					size = chunksize;
-				byte[] buffer = new byte[size];
-				fs.Seek(num * chunksize, SeekOrigin.Begin);
-				int count = fs.Read(buffer, 0, (int)size);
-				string encode = Convert.ToBase64String(buffer, 0, (int)size);
-				fs.Close();
-                return encode;
+				try
+				{
+					byte[] buffer = new byte[size];
+					fs.Seek(num * chunksize, SeekOrigin.Begin);
+					int count = fs.Read(buffer, 0, (int)size);
+					string encode = Convert.ToBase64String(buffer, 0, (int)size);
+					return encode;
+				}
+				finally
+				{
+					fs.Close();
+				}
 			}
 			else
 				return "";

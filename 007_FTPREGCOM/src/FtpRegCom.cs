@@ -7,11 +7,11 @@ namespace FTPREGCOM
     public class FtpRegCom
     { 
         /// <summary>
-        /// These tables are static, so all instances share them, and each constructor call swaps in
-        /// new empty tables for every instance.
+        /// These tables are static, so all instances share them; they are made once, so a new
+        /// instance keeps the history and the lock objects of the others.
         /// </summary>
-        private static Hashtable _fileTransferedTable;
-        private static Hashtable _fileReceivedTable;
+        private static Hashtable _fileTransferedTable = new System.Collections.Hashtable();
+        private static Hashtable _fileReceivedTable = new System.Collections.Hashtable();
         public struct fileEntry
         {
             public string filename;
@@ -22,8 +22,6 @@ namespace FTPREGCOM
         }
         public FtpRegCom()
         {
-            _fileTransferedTable = new System.Collections.Hashtable();
-            _fileReceivedTable = new System.Collections.Hashtable();
         }
 
         /// <summary>

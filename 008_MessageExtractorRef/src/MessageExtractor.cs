@@ -177,9 +177,9 @@ namespace MessageExtractorRef
             // NullReferenceException, so the message is skipped.
             MsgNode = Doc.SelectSingleNode("Msg");
 
-            // Type is recognised only as the first attribute of Msg. A Msg whose Type is not File,
-            // Registry or Reporting is dropped without any output.
-            if (MsgNode.Attributes != null && MsgNode.Attributes[0].Name.Equals("Type"))       //Checks the Type attribuet of the Msg tag
+            // Type is recognised only as the first attribute of Msg. A Msg with no attributes, or
+            // whose Type is not File, Registry or Reporting, is dropped without any output.
+            if (MsgNode.Attributes != null && MsgNode.Attributes.Count > 0 && MsgNode.Attributes[0].Name.Equals("Type"))       //Checks the Type attribuet of the Msg tag
             {
                 if (MsgNode.Attributes[0].Value.Equals("File"))
                 {
