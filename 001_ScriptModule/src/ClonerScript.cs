@@ -92,10 +92,10 @@ namespace ScriptModule
 
 				return validscriptlist;
 			}
-			catch(Exception)
+			catch(Exception e)
 			{
-				// Any exception, such as a missing directory, yields an empty list without an
-				// error report.
+				// Any exception, such as a missing directory, is reported and yields an empty list.
+				ErrorHdlr(e.Message);
 				return new ArrayList();
 			}
 		}
@@ -274,10 +274,12 @@ namespace ScriptModule
 					{
 						P2PCS.RepRegKeyObject rcp2=new P2PCS.RepRegKeyObject();
 						// The .reg file name is resolved inside ~REG under the current directory.
-						// This change of the process working directory stays in effect after the
-						// method returns.
+						// The working directory is saved here and restored after match, as in
+						// the RMatchL branch.
+						string currentdir=Directory.GetCurrentDirectory();
 						Directory.SetCurrentDirectory(".\\~REG");
 						_rt.match(rtask.getRegFile(),rtask.getRIP(),ref rcp2);
+						Directory.SetCurrentDirectory(currentdir);
 						StatusHdlr("LMatchR Registry Task (with .reg File) Successfully Queued");
 						// Returning here skips the closing Console.Write of the command.
 						return;

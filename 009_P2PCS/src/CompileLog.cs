@@ -265,6 +265,7 @@ namespace P2PCS
                       }
                   }
               }
+              temp.valueCount = temp.entryNames.Count;
               return temp;
           }
           public string getLocalIP()
@@ -446,7 +447,7 @@ namespace P2PCS
                       else if (o.getObjectType() == "REPORTING")
                           InterpretFileMessage((ReportingMessage)o);
                   }
-                  catch (Exception ) { }
+                  catch (Exception e) { Console.WriteLine("\n {0}", e.Message); }
               }
           }
       }           //class recev thread

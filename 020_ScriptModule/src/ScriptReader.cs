@@ -55,6 +55,8 @@ namespace ScriptModule
             {
                 if (this.ScriptFile != null)
                     this.ScriptFile.Close();
+                // No document is kept from a failed load, so ReadXML then returns null.
+                this.ScriptInput = null;
                 this.errMessage = "\nException Thrown:" + e.Message;
 
                 return false;
@@ -213,13 +215,14 @@ namespace ScriptModule
             }
             String LIP = "";
             node = node.NextSibling;
-            // LocalIP is optional here: if the element is absent, LIP stays empty and the next
-            // check reads RemoteIP from the same node, so a missing LocalIP ends with "<RemoteIP>
-            // not found".
+            // LocalIP is optional here: if the element is absent, LIP stays empty and the same
+            // node is read as RemoteIP.
             if (node.Name.Equals("LocalIP"))
+            {
                 LIP = node.InnerText;
+                node = node.NextSibling;
+            }
             String RIP = "";
-            node = node.NextSibling;
             if (node.Name.Equals("RemoteIP"))
                 RIP = node.InnerText;
             else

@@ -214,10 +214,11 @@ namespace ScriptModule
         #endregion
         public bool WriteToFileIntended(String filename)
         {
+            XmlTextWriter xmlw = null;
             try
             {
                 // Open the specified file
-                XmlTextWriter xmlw = new XmlTextWriter(filename, null);
+                xmlw = new XmlTextWriter(filename, null);
                 // Indented output only changes whitespace; the reader's NextSibling walk still
                 // sees elements, because whitespace nodes are not kept by a default XmlDocument
                 // load.
@@ -227,6 +228,8 @@ namespace ScriptModule
             }
             catch (Exception e)
             {
+                if (xmlw != null)
+                    xmlw.Close();
                 this.errormsg = e.Message;
                 return false;
             }
