@@ -165,8 +165,8 @@ namespace RegistryInterface
 			// we check for all validity types. If needed, more validity tests can be carried out
 
 			// Check for source and destination IP validity
-			if(!ValidityChecker.isValidIP(_IP)	&&
-				!ValidityChecker.isValidIP(_Msg.sourceIP)	&& 
+			if(!ValidityChecker.isValidIP(_IP)	||
+				!ValidityChecker.isValidIP(_Msg.sourceIP)	|| 
 				!ValidityChecker.isValidIP(_Msg.destinationIP)	){
 				string errMsg = "Either Invalid source or destination IP in Backup/restore";
 				formErrorMessage(ref _Msg, errMsg);
@@ -537,7 +537,7 @@ namespace RegistryInterface
 				_Msg.errorText					= "";
 
 				// Add the message to Hash table
-				_msgTable.Add(_Msg.operationID,_Msg);
+				_msgTable[_Msg.operationID] = _Msg;
 				return true;
 			}
 			else
@@ -719,7 +719,7 @@ namespace RegistryInterface
 				_Msg.errorText					= "";
 
 				// Add the message to Hash table
-				_msgTable.Add(_Msg.operationID,_Msg);
+				_msgTable[_Msg.operationID] = _Msg;
 				if(!isValidFileName(_Msg.fileName,_keyName))
 				{
 					_Msg.errorMsgType	= RegEnumErr.RESTORE_REQUEST_ERROR;

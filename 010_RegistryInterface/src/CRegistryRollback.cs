@@ -88,6 +88,7 @@ namespace RegistryInterface
 			_hive=new hive();
 			_msgTable = new Hashtable();
 			_rollbackDirectory = @".\~RBK\" ;
+			_localrollbackDirectory = @".\~RBKLOCAL\" ;
 		}
 
 		public bool Rollback( string keyName, string IP, ref RegistryMessage regMsg )
@@ -118,7 +119,7 @@ namespace RegistryInterface
 		private bool CheckValidity()
 		{
 			
-			if( ( !ValidityChecker.isValidIP( _IP ) ) && ( !ValidityChecker.isValidIP( _Msg.sourceIP ) ) && ( !ValidityChecker.isValidIP( _Msg.destinationIP ) ) )
+			if( ( !ValidityChecker.isValidIP( _IP ) ) || ( !ValidityChecker.isValidIP( _Msg.sourceIP ) ) || ( !ValidityChecker.isValidIP( _Msg.destinationIP ) ) )
 			{
 				string errText = "Either Invalid source or destination IP in rollback";
 				formErrorMessage( ref _Msg, errText );
@@ -401,7 +402,7 @@ namespace RegistryInterface
 				_Msg.operationID = _Msg.operationID;
 				_Msg.errorMsgType = RegEnumErr.NO_ERROR;
 				_Msg.errorText = "";
-				_msgTable.Add( _Msg.operationID, _Msg );
+				_msgTable[ _Msg.operationID ] = _Msg;
 				return true;
 			}
 			else
@@ -586,6 +587,8 @@ namespace RegistryInterface
 					_Msg.errorMsgType = RegEnumErr.ROLLBACK_REPLY_ERROR;
 					_Msg.errorText = "Key given in destination machine could not be saved temporarily";
 					
+					//give the rollback file its name back, as it is still the one to roll back to
+					_fileHandler.renameFile(tempFileName, (string)existingFiles[0]);
 					RollbackReplySend();
 					return false;
 				}
@@ -602,6 +605,9 @@ namespace RegistryInterface
 					//can't restore it back to temp file IF load unsucessful
 					_Msg.errorText = "Rollback file in destination machine could not be restored";
 					
+					//drop the key's new save and give the rollback file its name back
+					_fileHandler.deleteFile(searchFilename, _keyName);
+					_fileHandler.renameFile(tempFileName, (string)existingFiles[0]);
 					RollbackReplySend();
 					return false;
 				}
@@ -747,7 +753,7 @@ namespace RegistryInterface
 				tkey = tkey + tkey_ary[tkey_ary.Length-1];
 
 
-				filenames = Directory.GetFiles(this._fileHandler.pathName + this.localrollbackDirectory, "*" + tkey +"*.rbk");
+				filenames = Directory.GetFiles(this._fileHandler.pathName + this.localrollbackDirectory, "*~" + tkey +"~*.rbk");
 			}
 			catch(Exception e)
 			{

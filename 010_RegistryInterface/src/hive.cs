@@ -244,17 +244,11 @@ namespace RegistryInterface
 
 		public bool loadHiveFromFile(string fileName, string hiveKey)
 		{
-			string fileNameAlone	= System.IO.Path.GetFileName(fileName);
-			string preFileName		= "";
-
-			// The directory prefix is split off so that only the bare file name is rewritten; a
-			// backslash in the prefix must not be turned into "=".
-			if(fileName.IndexOf(fileNameAlone) !=-1 && fileName.IndexOf(fileNameAlone)!=0)
-				preFileName = fileName.Substring(0,fileName.IndexOf(fileNameAlone));
-			
-			string changedFileName	= changeFilenameWE(fileNameAlone,hiveKey);
+			// The key is rewritten in the whole name, as writeHiveToFile does, so that a key of
+			// several levels, whose backslashes would split a bare file name, gives the saved name.
+			string changedFileName	= changeFilenameWE(fileName,hiveKey);
 					
-			if(!_hivesupport.loadHiveFromFile((preFileName+changedFileName), findRemainderKey(hiveKey), findRoot(hiveKey)))
+			if(!_hivesupport.loadHiveFromFile(changedFileName, findRemainderKey(hiveKey), findRoot(hiveKey)))
 			{
 				Console.WriteLine("\n Error in restoring \n");
 				return false;

@@ -456,7 +456,8 @@ namespace RegistryInterface
 
 				ReportingMessage reportingMsg = new ReportingMessage();
 				if(rm == null || !ValidityChecker.isValidString(rm.regkeyObject.keyName)
-					&& rm.regkeyObject.Children != null)
+					|| rm.regkeyObject.Children == null
+					|| rm.errorMsgType != RegEnumErr.NO_ERROR)
 				{				
 					// get caught in exception
 					rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR;
@@ -709,9 +710,10 @@ namespace RegistryInterface
 				rm.sourceIP = splitString1[0];
 				RepRegKeyObject temp = new RepRegKeyObject();
 				if(rm == null || !ValidityChecker.isValidString(rm.regkeyObject.keyName) 
-					&& rm.regkeyObject.entryNames != null 
-					&& rm.regkeyObject.entryTypes != null
-					&& rm.regkeyObject.entryValues != null)
+					|| rm.regkeyObject.entryNames == null 
+					|| rm.regkeyObject.entryTypes == null
+					|| rm.regkeyObject.entryValues == null
+					|| rm.errorMsgType != RegEnumErr.NO_ERROR)
 				{
 					// generate a Reporting message
 					ReportingMessage reportingMsg = new ReportingMessage();
@@ -802,7 +804,7 @@ namespace RegistryInterface
 					RecvQ.enQ(reportingMsg);
 					RecvQ.enQ(repObj);
 
-					return true;
+					return false;
 				}
 
 				rm.messageType = RegEnumMsg.MATCH_REQUEST;
@@ -985,6 +987,8 @@ namespace RegistryInterface
 						reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
 						reportingMsg.setMsgType((int)(MessageType.eERROR));
 						reportingMsg.setMsg("MATCH ERROR!");
+						RecvQ.enQ(reportingMsg);
+						return false;
 					}
 
 					return true;
@@ -999,6 +1003,8 @@ namespace RegistryInterface
 					reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
 					reportingMsg.setMsgType((int)(MessageType.eERROR));
 					reportingMsg.setMsg("MATCH ERROR!");
+					RecvQ.enQ(reportingMsg);
+					RecvQ.enQ(repObj);
 					return false;
 				}
 				
@@ -1067,6 +1073,7 @@ namespace RegistryInterface
 					reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
 					reportingMsg.setMsgType((int)(MessageType.eERROR));
 					reportingMsg.setMsg("MATCH ERROR!");
+					RecvQ.enQ(reportingMsg);
 				}
 
 				// swap the addresses
@@ -1183,12 +1190,18 @@ namespace RegistryInterface
 				if(ValidityChecker.isLocalOperation(destIP))
 				{
 					rm.messageType = RegEnumMsg.MATCH_REPLY;
-					if(!_regEditing.match(entryName, entryValue, ref rm))
-						rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
-
 					// generate a Reporting message
 					ReportingMessage reportingMsg = new ReportingMessage();
 					reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
+					if(!_regEditing.match(entryName, entryValue, ref rm))
+					{
+						rm.errorMsgType = RegEnumErr.MATCH_REPLY_ERROR;
+						reportingMsg.setMsgType((int)(MessageType.eERROR));
+						reportingMsg.setMsg("MATCH ERROR!");
+						RecvQ.enQ(reportingMsg);
+						return false;
+					}
+
 					reportingMsg.setMsgType((int)(MessageType.eLOG));
 					reportingMsg.setMsg("COPY SUCESSFULLY EXECUTED!");
 					RecvQ.enQ(reportingMsg);

@@ -82,8 +82,8 @@ namespace RegistryInterface
 					}
 					try
 					{
-						//open 
-						rkey = rkey.OpenSubKey(valueKey,true);
+						//open for reading
+						rkey = rkey.OpenSubKey(valueKey);
 						foreach(string str in rkey.GetValueNames())
 						{
 							try
@@ -165,8 +165,8 @@ namespace RegistryInterface
 					}
 					try
 					{
-						//open 
-						rkey = rkey.OpenSubKey(valueKey,true);
+						//open for reading
+						rkey = rkey.OpenSubKey(valueKey);
 						foreach(string str in rkey.GetSubKeyNames())
 							rm.regkeyObject.Children.Add(str);
 						rkey.Close();
@@ -265,7 +265,7 @@ namespace RegistryInterface
 					return result;
 				}
 			}
-			return true;
+			return false;
 		}
 
 		//def match but has the newkey struct
@@ -309,10 +309,12 @@ namespace RegistryInterface
 							keyName.entryValues.CopyTo(entryValues);
 							if(!deleteCurrent(rkey))//delete the entries
 							{
+								rkey.Close();
 								return false;
 							}
 							if(!addNew(rkey,entryNames,entryValues))//insert the client-key entries
 							{
+								rkey.Close();
 								return false;
 							}
 							rm.regkeyObject = keyName;
@@ -332,7 +334,7 @@ namespace RegistryInterface
 					//take the key and make regobject
 					try
 					{
-						rkey = rkey.OpenSubKey(valueKey,true);
+						rkey = rkey.OpenSubKey(valueKey);
 						foreach(string s in rkey.GetValueNames())
 						{
 							keyName.valueCount++;
@@ -480,7 +482,9 @@ namespace RegistryInterface
 			{
 				rkey = rkey.OpenSubKey(valueKey,true);
 				//delete all the values
-				if(!deleteCurrent(rkey))//delete all values
+				bool deleted = deleteCurrent(rkey);//delete all values
+				rkey.Close();
+				if(!deleted)
 					return false;
 			}
 			catch(Exception e)
@@ -540,7 +544,7 @@ namespace RegistryInterface
 			{
 				return false;
 			}
-			return false;
+			return true;
 		}
 		//to write to both old and new case kind of rollback
 		private bool addNew(Microsoft.Win32.RegistryKey ourkey,string[] entryNames,string[] entryValues)
@@ -585,7 +589,7 @@ namespace RegistryInterface
 			fileName = System.IO.Path.GetFileName(fileName);
 			if(fileName.Split('~').Length !=4)
 				return false;
-			else if (fileName.IndexOf(".reg")==fileName.Length)
+			else if (!fileName.EndsWith(".reg"))
 				return false;
 			else 
 				return true;
@@ -609,7 +613,8 @@ namespace RegistryInterface
 				power = power * 10;
 			}
 		
-			if(isString)
+			//an empty value is text, not the number 0
+			if(isString && valueData.Length > 0)
 				return iRet;
 			return -1;
 		}
@@ -623,6 +628,7 @@ namespace RegistryInterface
 			Microsoft.Win32.RegistryKey regbmem = hklm.OpenSubKey("Software\\Fonts",true);
 			regbmem.SetValue("LogPixels",96);
 			regbmem.SetValue("FIXEDFON.FON","vvvvv.fon");
+			regbmem.Close();
 			hklm.Close();
 		}
 	}

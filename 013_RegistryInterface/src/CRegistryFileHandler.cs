@@ -244,8 +244,8 @@ namespace RegistryInterface
 				{
 					streamIn = new StreamReader(filePath);
 				
-					// Only the first line of the file is read into fileContent.
-					fileContent = streamIn.ReadLine();
+					// The whole file is read into fileContent.
+					fileContent = streamIn.ReadToEnd();
 					streamIn.Close();
 					Directory.SetCurrentDirectory(currentDirectory);
 					return true;

@@ -120,9 +120,9 @@ namespace RegistryInterface
         public String getKeyPath()
         {
             // Returns the key name up to its last backslash, so "HKLM\Software\App" gives
-            // "HKLM\Software". A name with no backslash, including the default "root", makes
-            // LastIndexOf return -1 and Substring throw ArgumentOutOfRangeException.
-            if (_keyName.LastIndexOf("\\") == _keyName.Length)
+            // "HKLM\Software". A name with no backslash, including the default "root", is
+            // returned whole.
+            if (_keyName.LastIndexOf("\\") == -1)
                 return _keyName;
             else
                 return _keyName.Substring(0, _keyName.LastIndexOf("\\"));

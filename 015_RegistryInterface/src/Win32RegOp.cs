@@ -32,43 +32,44 @@ namespace RegistryInterface
         public const string SE_BACKUP_NAME = "SeBackupPrivilege";
         public const string SE_TCB_NAME = "SeTcbPrivilege";
         [DllImport("advapi32.dll",SetLastError=true, CharSet=CharSet.Auto)]
-        public static extern int RegOpenKeyEx(UInt32 hKey,
-        string lpSubKey, int ulOptions, int RegSam, ref UInt32 phKey);
+        public static extern int RegOpenKeyEx(IntPtr hKey,
+        string lpSubKey, int ulOptions, int RegSam, ref IntPtr phKey);
          [DllImport("advapi32.dll", SetLastError=true, CharSet=CharSet.Auto)]
-        public static extern int RegSaveKey(UInt32 hKey,
+        public static extern int RegSaveKey(IntPtr hKey,
         string lpFile, IntPtr lpSecurityAttributes);
         [DllImport("advapi32.dll", SetLastError=true, CharSet=CharSet.Auto)]
-        public static extern int RegRestoreKey(UInt32 hKey,
+        public static extern int RegRestoreKey(IntPtr hKey,
         string lpFile, IntPtr lpSecurityAttributes);
         [DllImport("advapi32.dll", SetLastError=true, CharSet=CharSet.Auto)]
-        public static extern int RegCloseKey(UInt32 phKey);
+        public static extern int RegCloseKey(IntPtr phKey);
         [DllImport("advapi32.dll", SetLastError=true, CharSet=CharSet.Auto)]
-        public static extern int RegLoadKey(UInt32 hKey,
+        public static extern int RegLoadKey(IntPtr hKey,
         string lpSubKey, string lpFile);
         [DllImport("advapi32.dll", SetLastError=true, CharSet=CharSet.Auto)]
-        public static extern int RegUnLoadKey(UInt32 hKey,
+        public static extern int RegUnLoadKey(IntPtr hKey,
         string lpSubKey);
         /// <summary>
-        /// Maps a root key name to its predefined Win32 handle value. Any name not listed maps to
-        /// 0, which RegOpenKeyEx will then reject.
+        /// Maps a root key name to its predefined Win32 handle value, a pointer-sized handle whose
+        /// 32-bit value is sign-extended as Windows defines it. Any name not listed maps to 0,
+        /// which RegOpenKeyEx will then reject.
         /// </summary>
-        private UInt32 getRootHandle(string rootString)
+        private IntPtr getRootHandle(string rootString)
         {
             if(rootString == "HKEY_CLASSES_ROOT")
-                 return 0x80000000;
+                 return new IntPtr(unchecked((int)0x80000000));
             else if(rootString == "HKEY_CURRENT_USER")
-                 return 0x80000001;
+                 return new IntPtr(unchecked((int)0x80000001));
             else if(rootString == "HKEY_LOCAL_MACHINE")
-                 return 0x80000002;
+                 return new IntPtr(unchecked((int)0x80000002));
             else if(rootString == "HKEY_USERS")
-                 return 0x80000003;
+                 return new IntPtr(unchecked((int)0x80000003));
             else if(rootString == "HKEY_PERFORMANCE_DATA")
-                 return 0x80000004;
+                 return new IntPtr(unchecked((int)0x80000004));
             else if(rootString == "HKEY_CURRENT_CONFIG")
-                 return 0x80000005;
+                 return new IntPtr(unchecked((int)0x80000005));
             else if(rootString == "HKEY_DYN_DATA")
-                 return 0x80000006;
-            else return 0;
+                 return new IntPtr(unchecked((int)0x80000006));
+            else return IntPtr.Zero;
         }
         /// <summary>
         /// Embedded double quotes are removed rather than escaped, so the wrapped value always
@@ -89,7 +90,7 @@ namespace RegistryInterface
         {
             try
             {
-                UInt32 key = 0;
+                IntPtr key = IntPtr.Zero;
                 WindowsIdentity wi = WindowsIdentity.GetCurrent();
                 IntPtr pToken = wi.Token;
 
@@ -141,7 +142,7 @@ namespace RegistryInterface
                      {
                         RegCloseKey(key);
                         string cmd = "regedit.exe";
-                        string args = "/c " + quoteArgument(lpFile) + " " + quoteArgument(rootString + "\\" + lpSubKey);
+                        string args = "/e " + quoteArgument(lpFile) + " " + quoteArgument(rootString + "\\" + lpSubKey);
                         ProcessStartInfo procStart = new ProcessStartInfo(cmd, args);
                         Process myProc = System.Diagnostics.Process.Start(procStart);
                         // Success is reported as soon as regedit starts. The process is not
@@ -166,7 +167,7 @@ namespace RegistryInterface
         {
            try
            {
-             UInt32 key = 0;
+             IntPtr key = IntPtr.Zero;
                 WindowsIdentity wi = WindowsIdentity.GetCurrent();
                 IntPtr pToken = wi.Token;
 

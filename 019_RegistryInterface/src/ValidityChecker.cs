@@ -20,12 +20,14 @@ namespace RegistryInterface
                 return false;
             foreach (string str in strArray)
             {
-                // Each part must be at most three characters and must parse as an Int32.
+                // Each part must be at most three characters and a number from 0 to 255.
                 if (str.Length > 3)
                     return false;
                 try
                 {
                     int num = Convert.ToInt32(str);
+                    if (num < 0 || num > 255)
+                        return false;
                 } catch (Exception)
                 {
                     return false;

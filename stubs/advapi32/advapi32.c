@@ -62,8 +62,10 @@ static char *unixPath(const char *file)
     return path;
 }
 
-int RegOpenKeyEx(uint32_t root, const char *subKey, int options, int access, uint32_t *result)
+/* HKEY is pointer-sized; a predefined root is its 32-bit value sign-extended. */
+int RegOpenKeyEx(intptr_t rootKey, const char *subKey, int options, int access, intptr_t *result)
 {
+    uint32_t root = (uint32_t)rootKey;
     const char *hive = hiveFolder(root);
     if (hive == NULL)
         return ERROR_INVALID_HANDLE;
@@ -89,18 +91,18 @@ int RegOpenKeyEx(uint32_t root, const char *subKey, int options, int access, uin
     for (int i = 0; i < MAX_KEYS; i++)
         if (keys[i] == NULL) {
             keys[i] = strdup(path);
-            *result = (uint32_t)(i + 1);
+            *result = (intptr_t)(i + 1);
             return ERROR_SUCCESS;
         }
     return ERROR_INVALID_HANDLE;
 }
 
-static const char *keyFolder(uint32_t key)
+static const char *keyFolder(intptr_t key)
 {
     return key >= 1 && key <= MAX_KEYS ? keys[key - 1] : NULL;
 }
 
-int RegSaveKey(uint32_t key, const char *file, void *security)
+int RegSaveKey(intptr_t key, const char *file, void *security)
 {
     const char *folder = keyFolder(key);
     if (folder == NULL)
@@ -112,7 +114,7 @@ int RegSaveKey(uint32_t key, const char *file, void *security)
     return failed ? ERROR_FILE_NOT_FOUND : ERROR_SUCCESS;
 }
 
-int RegRestoreKey(uint32_t key, const char *file, int flags)
+int RegRestoreKey(intptr_t key, const char *file, int flags)
 {
     const char *folder = keyFolder(key);
     if (folder == NULL)
@@ -129,7 +131,7 @@ int RegRestoreKey(uint32_t key, const char *file, int flags)
     return failed ? ERROR_FILE_NOT_FOUND : ERROR_SUCCESS;
 }
 
-int RegCloseKey(uint32_t key)
+int RegCloseKey(intptr_t key)
 {
     if (keyFolder(key) == NULL)
         return ERROR_INVALID_HANDLE;

@@ -79,6 +79,11 @@ namespace P2PCS.Tests
             peers.Set("Remote peer (ip:port)", peers.LocalIP + ":" + Peers.PortA);
             peers.Click("Values");
             Assert.Contains("L1 = System.Int32:7", peers.Text("Results"));
+
+            peers.Set("Remote peer (ip:port)", peers.PeerB);
+            peers.Set("Registry key", Key + "\\Missing");
+            peers.Click("Values");
+            waitForLog("RETRIEVE REPLY ERROR");
         }
 
         [Fact]
