@@ -85,6 +85,9 @@ namespace P2PCS.Tests
                 peers.Answer("COPY L->R", true);
                 peers.Click("Copy values L->R");
                 peers.Answer("<COPYVALUES> L->R", true);
+                // a confirmed task is recorded once its box has closed
+                waitForLog("Script log", "Reg task LCopyR recorded");
+                waitForLog("Script log", "File task LCopyR recorded");
             }
             finally
             {
