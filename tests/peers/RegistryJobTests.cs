@@ -51,12 +51,19 @@ namespace P2PCS.Tests
             values.Save(remoteFile());
         }
 
-        // While peer B restores the key its folder is rewritten, and a read then finds no values.
+        // While peer B restores or writes the key its file is rewritten, and a read then finds no values.
         string remote()
         {
             if (!File.Exists(remoteFile()))
                 return "";
-            return string.Join(" ", XElement.Load(remoteFile()).Elements("value").Select(v => (string)v.Attribute("name") + "=" + v.Value).OrderBy(n => n));
+            try
+            {
+                return string.Join(" ", XElement.Load(remoteFile()).Elements("value").Select(v => (string)v.Attribute("name") + "=" + v.Value).OrderBy(n => n));
+            }
+            catch (System.Xml.XmlException)
+            {
+                return "";
+            }
         }
 
         void waitForLog(string text)

@@ -48,7 +48,14 @@ namespace P2PCS.Tests
         {
             if (!File.Exists(remoteFile()))
                 return "";
-            return System.Xml.Linq.XElement.Load(remoteFile()).Element("value").Value;
+            try
+            {
+                return System.Xml.Linq.XElement.Load(remoteFile()).Element("value").Value;
+            }
+            catch (System.Xml.XmlException)
+            {
+                return "";
+            }
         }
 
         void waitForLog(string box, string text)
