@@ -6,7 +6,6 @@ using Communication;
 using FileMessageRef;
 using FileTransfer;
 using MessageExtractorRef;
-using ReportingMessageRef;
 using Xunit;
 
 namespace P2PCS.Tests
@@ -22,13 +21,20 @@ namespace P2PCS.Tests
             Assert.NotNull(Parts.files);    // starts the peer's file controller
         }
 
-        // The next message the peer sends, as the other peer's extractor reads it.
-        static FileMessage sent()
+        // The next message the peer sends, as it stands on the send queue.
+        static string nextSent()
         {
             Task<string> next = Task.Run(() => MessageSender.deQSendQ());
             Assert.True(next.Wait(10000), "nothing sent");
+            return next.Result;
+        }
+
+        // The next message the peer sends, as the other peer's extractor reads it.
+        static FileMessage sent()
+        {
+            string next = nextSent();
             MessageExtractor extractor = new MessageExtractor(Parts.queue, Parts.registry);
-            extractor.processMessage("Message::" + next.Result.Substring(next.Result.IndexOf('<')));
+            extractor.processMessage("Message::" + next.Substring(next.IndexOf('<')));
             return extractor.getFileMessage();
         }
 
@@ -115,26 +121,17 @@ namespace P2PCS.Tests
         public void ACopyFromTheOtherPeerIntoAFolderThatCannotBeBackedUpIsLoggedAsFailed()
         {
             Parts.files.copyFiles("local", "/there", dir, "10.0.0.1:7070", "10.0.0.2:7071", new[] { "new.txt" });
-            Task<string> asked = Task.Run(() => MessageSender.deQSendQ());
-            Assert.True(asked.Wait(10000), "nothing sent");
+            string asked = nextSent();
             // the other peer's answer: the file's one chunk
             FileMessage answer = chunk(request("local", 0, "new.txt"));
-            answer.setOperation_No(int.Parse(Regex.Match(asked.Result, "<Number>(\\d+)</Number>").Groups[1].Value));
+            answer.setOperation_No(int.Parse(Regex.Match(asked, "<Number>(\\d+)</Number>").Groups[1].Value));
             answer.setSourceIp("10.0.0.2:7071");
             answer.setDestIp("10.0.0.1:7070");
             answer.setDestDir(dir);
             using (hold())
             {
                 FileController.pushInQ(answer);
-                Task<string> log = Task.Run(() =>
-                {
-                    string next;
-                    while (!(next = ((ReportingMessage)Parts.queue.deQ()).getMsg()).StartsWith("Remote to local"))
-                        ;
-                    return next;
-                });
-                Assert.True(log.Wait(10000));
-                Assert.Equal("Remote to local copy operation failed ", log.Result);
+                Assert.Equal("Remote to local copy operation failed ", Parts.report(msg => msg.getMsg().StartsWith("Remote to local")));
             }
         }
 
@@ -143,15 +140,8 @@ namespace P2PCS.Tests
         {
             File.WriteAllText(Path.Combine(dir, "known.txt"), "k");
             Parts.files.copyFiles("remote", dir, "/elsewhere", "10.0.0.1:7070", "10.0.0.2:7071", new[] { "known.txt", "unknown.txt" });
-            Task<ReportingMessage> log = Task.Run(() =>
-            {
-                ReportingMessage next;
-                while ((next = (ReportingMessage)Parts.queue.deQ()).getMsgFrom() != 1 || next.getMsg().StartsWith("File Recieved"))
-                    ;
-                return next;
-            });
-            Assert.True(log.Wait(10000));
-            Assert.Equal("File Copy Operation Failed..One or more files could not be found on source machine.", log.Result.getMsg());
+            Assert.Equal("File Copy Operation Failed..One or more files could not be found on source machine.",
+                Parts.report(msg => msg.getMsgFrom() == 1 && !msg.getMsg().StartsWith("File Recieved")));
         }
     }
 }

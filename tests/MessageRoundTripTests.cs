@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Threading.Tasks;
 using Communication;
 using FileMessageRef;
 using FileTransfer;
@@ -21,6 +22,22 @@ namespace P2PCS.Tests
         public static readonly ReportingRecvQueue.BlockingQueue queue = new ReportingRecvQueue.BlockingQueue();
         public static readonly FileController files = new FileController(queue, new FtpRegCom());
         public static readonly RegistryController registry = new RegistryController(new FtpRegCom(), queue, files);
+
+        // The text of the next report on the peer's queue that the test waits for.
+        public static string report(Func<ReportingMessage, bool> wanted)
+        {
+            Task<string> next = Task.Run(() =>
+            {
+                while (true)
+                {
+                    ReportingMessage msg = queue.deQ() as ReportingMessage;
+                    if (msg != null && wanted(msg))
+                        return msg.getMsg();
+                }
+            });
+            Assert.True(next.Wait(10000), "no report");
+            return next.Result;
+        }
     }
 
     [Collection("parts")]

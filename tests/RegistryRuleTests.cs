@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Threading.Tasks;
 using Microsoft.Win32;
 using RegistryInterface;
 using ReportingMessageRef;
@@ -137,17 +136,7 @@ namespace P2PCS.Tests
         // The next registry report on the peer's queue that tells how a match went.
         static string matchReport()
         {
-            Task<string> next = Task.Run(() =>
-            {
-                while (true)
-                {
-                    ReportingMessage msg = Parts.queue.deQ() as ReportingMessage;
-                    if (msg != null && msg.getMsgFrom() == 2 && (msg.getMsg() == "MATCH ERROR!" || msg.getMsg().StartsWith("COPY")))
-                        return msg.getMsg();
-                }
-            });
-            Assert.True(next.Wait(10000), "no report");
-            return next.Result;
+            return Parts.report(msg => msg.getMsgFrom() == 2 && (msg.getMsg() == "MATCH ERROR!" || msg.getMsg().StartsWith("COPY")));
         }
 
         [Fact]
