@@ -281,15 +281,15 @@ namespace P2PCS
               string tempmsgcode = msg.getMsg();
               if (tempmsgcode == null)
                   return;
-              if ((msg.getMsgType() == 1) || (msg.getMsgType() == 2))
+              if ((msg.getMsgType() == (int)MessageType.eERROR) || (msg.getMsgType() == (int)MessageType.eLOG))
               {
-                  if (msg.getMsgFrom() == 1)
+                  if (msg.getMsgFrom() == (int)UISENDERS.FileTransfer)
                       new log().logFileTransfer(tempmsgcode);
-                  else if (msg.getMsgFrom() == 2)
+                  else if (msg.getMsgFrom() == (int)UISENDERS.Registry)
                       new log().logRegistry(tempmsgcode);
-                  else if (msg.getMsgFrom() == 3)
+                  else if (msg.getMsgFrom() == (int)UISENDERS.Script)
                       new log().logScript(tempmsgcode);
-                  else if (msg.getMsgFrom() == 4)
+                  else if (msg.getMsgFrom() == (int)UISENDERS.Communication)
                   {
                       if (msg.getMsg() == "Remote Activation Failure!")
                           MessageBox.Show("Remote Activation Failure! \n Please make sure remote machine ip and port run up P2PCS!", "Error from Communication", MessageBoxButtons.OK);

@@ -119,17 +119,17 @@ namespace FileTransfer
 		
 		public void LogMessage(string s)
 		{
-				//create a string
+			//create a reporting message
 			ReportingMessage log = new ReportingMessage();
 
-				//set the message type to log typw
-			log.setMsgFrom(1);
-			log.setMsgType(1);
-			//put the message into string
+			//set its sender and type; recvThread logs both types alike
+			log.setMsgFrom((int)UISENDERS.FileTransfer);
+			log.setMsgType((int)MessageType.eERROR);
+			//put the text into the message
 			log.setMsg(s);
 				
-				//call enQ()
-			ReportingRecvQ.enQ((ReportingMessageRef.IObject)log);
+			//call enQ()
+			ReportingRecvQ.enQ(log);
 		}
 
 

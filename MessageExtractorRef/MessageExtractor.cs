@@ -437,14 +437,14 @@ namespace MessageExtractorRef
             // the XML are replaced. They survive only for any other prefix.
             if (this.MessageType == "Success")
             {
-                RepMsg.setMsgFrom((int) ReportingMessageRef.MSG_SIZES.COMM_LIB);
-                RepMsg.setMsgType((int) ReportingMessageRef.MSG_SIZES.INFO);
+                RepMsg.setMsgFrom((int) ReportingMessageRef.UISENDERS.Communication);
+                RepMsg.setMsgType((int) ReportingMessageRef.MessageType.eLOG);
                 RepMsg.setMsg(Status);
             }
             else if (this.MessageType == "Failure")
             {
-                RepMsg.setMsgFrom((int) ReportingMessageRef.MSG_SIZES.COMM_LIB);
-                RepMsg.setMsgType((int) ReportingMessageRef.MSG_SIZES.ERROR);
+                RepMsg.setMsgFrom((int) ReportingMessageRef.UISENDERS.Communication);
+                RepMsg.setMsgType((int) ReportingMessageRef.MessageType.eERROR);
                 RepMsg.setMsg(Error);
             }
         }

@@ -4,21 +4,19 @@ using System.Collections;
 namespace ReportingMessageRef
 {
     /// <summary>
-    /// Numbers a reporting message carries in MsgFrom and MsgType, as recvThread reads them:
-    /// MsgFrom 1 file transfer, 2 registry, 3 script, 4 communication; MsgType 1 error, 2 log.
+    /// The part that sends a reporting message (its MsgFrom), as recvThread reads it.
     /// </summary>
-    public enum MSG_SIZES
-    {
-        ERROR = 1,
-        INFO = 2,
-        COMM_LIB = 4
-    }
-
     public enum UISENDERS
     {
-        Registry = 2
+        FileTransfer = 1,
+        Registry = 2,
+        Script = 3,
+        Communication = 4
     }
 
+    /// <summary>
+    /// The kind of a reporting message (its MsgType): an error or a log line.
+    /// </summary>
     public enum MessageType
     {
         eERROR = 1,

@@ -8,19 +8,6 @@ using ReportingRecvQueue;
 using ReportingMessageRef;
 namespace ScriptModule
 {
-	/// <summary>
-	/// Sender and kind of the reporting messages ClonerScript queues (MsgFrom 3 script, MsgType 2 log).
-	/// </summary>
-	public enum Source
-	{
-		CLONERSCRIPT = 3
-	}
-
-	public enum Type
-	{
-		Message = 2
-	}
-
 	/** <summary>
 	 * ClonerScript decompiles ,and executes Script tasks as a command.
 	 * </summary>
@@ -392,8 +379,8 @@ namespace ScriptModule
 			{
 				Console.WriteLine("STATUS:{0}",status);
 				ReportingMessageRef.ReportingMessage msg=new ReportingMessage();
-				msg.setMsgFrom((int)Source.CLONERSCRIPT);
-				msg.setMsgType((int)Type.Message);
+				msg.setMsgFrom((int)UISENDERS.Script);
+				msg.setMsgType((int)MessageType.eLOG);
 				msg.setMsg(status);
 				this.ReportingRecvQ.enQ(msg);
 			}
@@ -405,10 +392,10 @@ namespace ScriptModule
 			{
 				Console.WriteLine("ERROR:{0}",errormsg);
 				ReportingMessageRef.ReportingMessage msg=new ReportingMessage();
-				msg.setMsgFrom((int)Source.CLONERSCRIPT);
+				msg.setMsgFrom((int)UISENDERS.Script);
 				// Errors are queued with the same message type as status messages. Only the
 				// console prefix distinguishes them.
-				msg.setMsgType((int)Type.Message);
+				msg.setMsgType((int)MessageType.eLOG);
 				msg.setMsg(errormsg);
 				this.ReportingRecvQ.enQ(msg);
 			}

@@ -141,7 +141,7 @@ namespace P2PCS.Tests
             File.WriteAllText(Path.Combine(dir, "known.txt"), "k");
             Parts.files.copyFiles("remote", dir, "/elsewhere", "10.0.0.1:7070", "10.0.0.2:7071", new[] { "known.txt", "unknown.txt" });
             Assert.Equal("File Copy Operation Failed..One or more files could not be found on source machine.",
-                Parts.report(msg => msg.getMsgFrom() == 1 && !msg.getMsg().StartsWith("File Recieved")));
+                Parts.report(msg => msg.getMsgFrom() == (int)ReportingMessageRef.UISENDERS.FileTransfer && !msg.getMsg().StartsWith("File Recieved")));
         }
     }
 }

@@ -136,7 +136,7 @@ namespace P2PCS.Tests
         // The next registry report on the peer's queue that tells how a match went.
         static string matchReport()
         {
-            return Parts.report(msg => msg.getMsgFrom() == 2 && (msg.getMsg() == "MATCH ERROR!" || msg.getMsg().StartsWith("COPY")));
+            return Parts.report(msg => msg.getMsgFrom() == (int)UISENDERS.Registry && (msg.getMsg() == "MATCH ERROR!" || msg.getMsg().StartsWith("COPY")));
         }
 
         [Fact]
