@@ -68,7 +68,7 @@ namespace RegistryInterface
 		private System.Threading.Thread pollThread;
 		private ulong _opID;
 		private readonly object _opIDLock = new object();
-		private MessageBuilder _MBE = null;
+		private MessageBuilder _messageBuilder = null;
 		private Hashtable hashController = null;
 		private string _sourcePort;
 		private FileController _ftp= null;
@@ -152,7 +152,7 @@ namespace RegistryInterface
 			// instantiate the Registry Editing Class
 			_regEditing = new RegistryEditing(_regRollback, _regFileHnd);
 
-			_MBE = new MessageBuilder();
+			_messageBuilder = new MessageBuilder();
 
 			_sourcePort = "7070";
 			pollThread = new Thread(new ThreadStart(this.pollQueue));
@@ -214,7 +214,7 @@ namespace RegistryInterface
 		{
 			// if the communication layer has reported a status for the message
 			if(_rmsg.commStatus == "Success" || _rmsg.commStatus == "Failure")
-				SendMessageToReporting(1, " Communication returned " + _rmsg.commStatus.ToString() + " for " + _rmsg.messageType.ToString());
+				SendMessageToReporting(MessageType.eERROR, " Communication returned " + _rmsg.commStatus.ToString() + " for " + _rmsg.messageType.ToString());
 			else
 			{
 				// make the service appropriate means
@@ -371,10 +371,10 @@ namespace RegistryInterface
 					rm.destinationIP += ":"+splitString[1];
 					rm.sourceIP += ":"+SrcAddrs[1];
 					// build a message which will be sent over the network
-					string hl7MessageBuilt = _MBE.buildMessage(rm);
+					_messageBuilder.buildMessage(rm);
 					// initialize the message builder to the following host-port
 					// and make it send the message  
-					_MBE.send();
+					_messageBuilder.send();
 				}
 			}
 			catch(Exception)
@@ -410,10 +410,10 @@ namespace RegistryInterface
 					rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 					rm.sourceIP = splitString[0] + ":" + splitString[1];
 					// build a message which will be send over the network
-					string hl7MessageBuilt1 = _MBE.buildMessage(rm);
+					_messageBuilder.buildMessage(rm);
 					// initialize the message builder to the following host-port
 					// and make it send the message  
-					_MBE.send();
+					_messageBuilder.send();
 					return;
 				}
 
@@ -426,10 +426,10 @@ namespace RegistryInterface
 				rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 				rm.sourceIP = splitString[0] + ":" + splitString[1];
 				// build a message which will be send over the network
-				string hl7MessageBuilt = _MBE.buildMessage(rm);
+				_messageBuilder.buildMessage(rm);
 			    // initialize the message builder to the following host-port
 				// and make it send the message  
-				_MBE.send();
+				_messageBuilder.send();
 			}
 			catch(Exception)
 			{
@@ -556,10 +556,10 @@ namespace RegistryInterface
 					rm.destinationIP += ":"+splitString[1];
 					rm.sourceIP += ":"+SrcAddrs[1];
 					// build a message which will be sent over the network
-					string hl7MessageBuilt = _MBE.buildMessage(rm);
-					// initialize ddthe message builder to the following host-port
+					_messageBuilder.buildMessage(rm);
+					// initialize the message builder to the following host-port
 					// and make it send the message  
-					_MBE.send();
+					_messageBuilder.send();
 				}
 				else
 				{
@@ -665,10 +665,10 @@ namespace RegistryInterface
 					rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 					rm.sourceIP = splitString[0] + ":" + splitString[1];
 					// build a message which will be send over the network
-					string hl7MessageBuilt1 = _MBE.buildMessage(rm);
+					_messageBuilder.buildMessage(rm);
 					// initialize the message builder to the following host-port
 					// and make it send the message  
-					_MBE.send();
+					_messageBuilder.send();
 					return;
 				}
 
@@ -681,10 +681,10 @@ namespace RegistryInterface
 				rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 				rm.sourceIP = splitString[0] + ":" + splitString[1];
 			    // build a message which will be send over the network
-				string hl7MessageBuilt = _MBE.buildMessage(rm);
-				// initialize ddthe message builder to the following host-port
+				_messageBuilder.buildMessage(rm);
+				// initialize the message builder to the following host-port
 				// and make it send the message  
-				_MBE.send();
+				_messageBuilder.send();
 			}
 			catch(Exception)
 			{
@@ -814,10 +814,10 @@ namespace RegistryInterface
 				// send the file with file content on the network
 				this._regFileHnd.sendFileToWire(fileName, SrcAddrs[0]+":"+SrcAddrs[1], splitString[0]+":"+splitString[1]);
 				// build a message which will be sent over the network
-				string hl7MessageBuilt = _MBE.buildMessage(rm);
-				// initialize ddthe message builder to the following host-port
+				_messageBuilder.buildMessage(rm);
+				// initialize the message builder to the following host-port
 				// and make it send the message  
-				_MBE.send();
+				_messageBuilder.send();
 				
 			}
 			catch(Exception)
@@ -856,10 +856,10 @@ namespace RegistryInterface
 					rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 					rm.sourceIP = splitString[0] + ":" + splitString[1];
 					// build a message which will be sent over the network
-					string hl7MessageBuilt1 = _MBE.buildMessage(rm);
+					_messageBuilder.buildMessage(rm);
 					// initialize the message builder to the following host-port
 					// and make it send the message  
-					_MBE.send();
+					_messageBuilder.send();
 					return;
 				}
 
@@ -873,10 +873,10 @@ namespace RegistryInterface
 				rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 				rm.sourceIP = splitString[0] + ":" + splitString[1];
 				// build a message which will be sent over the network
-				string hl7MessageBuilt = _MBE.buildMessage(rm);
-				// initialize ddthe message builder to the following host-port
+				_messageBuilder.buildMessage(rm);
+				// initialize the message builder to the following host-port
 				// and make it send the message  
-				_MBE.send();
+				_messageBuilder.send();
 			}
 			catch(Exception)
 			{
@@ -1011,10 +1011,10 @@ namespace RegistryInterface
 				rm.destinationIP += ":"+splitString[1];	
 				rm.sourceIP += ":"+SrcAddrs[1];			
 				// build a message which will be sent over the network
-				string hl7MessageBuilt = _MBE.buildMessage(rm);
-				// initialize ddthe message builder to the following host-port
+				_messageBuilder.buildMessage(rm);
+				// initialize the message builder to the following host-port
 				// and make it send the message  
-				_MBE.send();
+				_messageBuilder.send();
 			}
 			catch(Exception)
 			{
@@ -1052,10 +1052,10 @@ namespace RegistryInterface
 					rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 					rm.sourceIP = splitString[0] + ":" + splitString[1];
 					// build a message which will be sent over the network
-					string hl7MessageBuilt1 = _MBE.buildMessage(rm);
+					_messageBuilder.buildMessage(rm);
 					// initialize the message builder to the following host-port
 					// and make it send the message  
-					_MBE.send();
+					_messageBuilder.send();
 					return;
 				}
 
@@ -1080,10 +1080,10 @@ namespace RegistryInterface
 				rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 				rm.sourceIP = splitString[0] + ":" + splitString[1];
 				// build a message which will be send over the network
-				string hl7MessageBuilt = _MBE.buildMessage(rm);
-				// initialize ddthe message builder to the following host-port
+				_messageBuilder.buildMessage(rm);
+				// initialize the message builder to the following host-port
 				// and make it send the message  
-				_MBE.send();
+				_messageBuilder.send();
 			}
 			catch(Exception)
 			{
@@ -1225,10 +1225,10 @@ namespace RegistryInterface
 						rm.destinationIP += ":"+splitString[1];	
 						rm.sourceIP += ":"+SrcAddrs[1];			
 						// build a message which will be sent over the network
-						string hl7MessageBuilt = _MBE.buildMessage(rm);
-						// initialize ddthe message builder to the following host-port
+						_messageBuilder.buildMessage(rm);
+						// initialize the message builder to the following host-port
 						// and make it send the message  
-						_MBE.send();
+						_messageBuilder.send();
 					}
 				}
 			}
@@ -1268,10 +1268,10 @@ namespace RegistryInterface
 					rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 					rm.sourceIP = splitString[0] + ":" + splitString[1];
 					// build a message which will be sent over the network
-					string hl7MessageBuilt1 = _MBE.buildMessage(rm);
+					_messageBuilder.buildMessage(rm);
 					// initialize the message builder to the following host-port
 					// and make it send the message  
-					_MBE.send();
+					_messageBuilder.send();
 					return;
 				}
 
@@ -1289,10 +1289,10 @@ namespace RegistryInterface
 				rm.destinationIP = splitString1[0] + ":" + splitString1[1];
 				rm.sourceIP = splitString[0] + ":" + splitString[1];
 				// build a message which will be send over the network
-				string hl7MessageBuilt = _MBE.buildMessage(rm);
-				// initialize ddthe message builder to the following host-port
+				_messageBuilder.buildMessage(rm);
+				// initialize the message builder to the following host-port
 				// and make it send the message  
-				_MBE.send();
+				_messageBuilder.send();
 			}
 			catch(Exception)
 			{
@@ -1485,18 +1485,15 @@ namespace RegistryInterface
 			portString[0] = GetLocalIP();
 			// extract the source port
 			portString[1] = sourcePort;
-			string msgg;
 			if(!ValidityChecker.isValidString(keyName) || !ValidityChecker.isValidIP(splitString[0]))
 			{
-				msgg = "Backup Operation Failed: due to invalid key or invalid src/dest ip";
-				SendMessageToReporting(1, msgg);
+				SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed: due to invalid key or invalid src/dest ip");
 				return false;
 			}
 
 			if(ValidityChecker.isLocalOperation(splitString[0]))
 			{
-				string msgg1 = "Backup Operation Failed: due to src ip and dest ip are same";
-				SendMessageToReporting(1, msgg1);
+				SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed: due to src ip and dest ip are same");
 				return false;
 			}
 
@@ -1508,18 +1505,17 @@ namespace RegistryInterface
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				string msgg1 = "Backup Operation Failed: due to protected key ";
-				SendMessageToReporting(1, msgg1);
+				SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed: due to protected key ");
 				return false;
 			}
 		}
 
-		private void SendMessageToReporting(int errOrSucc, string message)
+		private void SendMessageToReporting(MessageType errOrSucc, string message)
 		{
 			// generate a Reporting message
 			ReportingMessage reportingMsg = new ReportingMessage();
 			reportingMsg.setMsgFrom((int)(UISENDERS.Registry));
-			reportingMsg.setMsgType(errOrSucc);
+			reportingMsg.setMsgType((int)errOrSucc);
 			reportingMsg.setMsg(message);
 			RecvQ.enQ(reportingMsg);
 		}
@@ -1556,22 +1552,20 @@ namespace RegistryInterface
 				if(rMsg.errorMsgType == RegEnumErr.NO_ERROR && status != false)
 				{
 					// build a message which will be sent over the network
-					string hl7MessageBuilt = _MBE.buildMessage(rMsg);
-					// initialize ddthe message builder to the following host-port
+					_messageBuilder.buildMessage(rMsg);
+					// initialize the message builder to the following host-port
 					// and make it send the message  
-					status &= _MBE.send();
+					status &= _messageBuilder.send();
 				}
 				else
 				{
 					status = false;
-					string msgg = "Backup Operation Failed: due error in message format ";
-					SendMessageToReporting(1, msgg);
+					SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed: due error in message format ");
 				}
 
 				if(status)
 				{
-					string msgg3 = "Backup Request Sent ";
-					SendMessageToReporting(2, msgg3);
+					SendMessageToReporting(MessageType.eLOG, "Backup Request Sent ");
 				}
 												
 				return status;
@@ -1579,8 +1573,7 @@ namespace RegistryInterface
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				string msgg = "Backup Operation Failed: due to some exception ";
-				SendMessageToReporting(1, msgg);
+				SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed: due to some exception ");
 				return false;
 			}
 		}
@@ -1601,8 +1594,7 @@ namespace RegistryInterface
 				bool status = _regBackup.Backup(keyName, splitString[0], ref rMsg);
 				if(!status)
 				{
-					string msgg = "Backup Operation Failed: due to protected key or invalid file path ";
-					SendMessageToReporting(1, msgg);
+					SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed: due to protected key or invalid file path ");
 					// reply to the requester with the error
 					rMsg.messageType = RegEnumMsg.BACKUP_REPLY;
 					rMsg.destinationIP = splitString1[0];
@@ -1620,36 +1612,34 @@ namespace RegistryInterface
 
 					if(status) status &= goAhead; else
 					{
-						string msgg = "Backup Operation Failed: Invalid message format or invalid file path or invalid key";
-						SendMessageToReporting(1, msgg);
+						SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed: Invalid message format or invalid file path or invalid key");
 						status &= dontGoAhead;
 					}
 				}
 				else
 				{
-					string msgg = "Backup Operation Failed: Invalid message format or invalid file path ";
-					SendMessageToReporting(1, msgg);
+					SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed: Invalid message format or invalid file path ");
 					status &= dontGoAhead;
 				}
 
 				// build a message which will be sent over the network
-				string hl7MessageBuilt = _MBE.buildMessage(rMsg);
-				// initialize ddthe message builder to the following host-port
+				_messageBuilder.buildMessage(rMsg);
+				// initialize the message builder to the following host-port
 				// and make it send the message  
-				status &= _MBE.send();
+				status &= _messageBuilder.send();
 				if(!status)
 				{
-					SendMessageToReporting(1, "Backup Operation Failed");
+					SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed");
 				}
 				else
 				{
-					SendMessageToReporting(2, "Backup Operation Succeeded");
+					SendMessageToReporting(MessageType.eLOG, "Backup Operation Succeeded");
 				}
 			}
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				SendMessageToReporting(1, "Backup Operation Failed: due to some exception");
+				SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed: due to some exception");
 			}
 		}
 
@@ -1676,7 +1666,7 @@ namespace RegistryInterface
 					{
 						rMsg.errorMsgType = RegEnumErr.BACKUP_REPLY_ERROR;
 						rMsg.errorText = "Registry could receive backup file from remote machine";
-						SendMessageToReporting(1, "Backup Operation Failed : due to file not sent or time out");
+						SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed : due to file not sent or time out");
 						return;
 					}
 				}
@@ -1685,19 +1675,19 @@ namespace RegistryInterface
 					status &= dontGoAhead;
 					rMsg.errorMsgType = RegEnumErr.BACKUP_REPLY_ERROR;
 					rMsg.errorText = "Registry could not receive backup file from remote machine";
-					SendMessageToReporting(1, "Backup Operation Failed : Invalid file name in message ");
+					SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed : Invalid file name in message ");
 				}
 				
 				if(status)
 				{
-					SendMessageToReporting(2, "Backup Operation Succeeded");
+					SendMessageToReporting(MessageType.eLOG, "Backup Operation Succeeded");
 				}
 				
 			}
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				SendMessageToReporting(1, "Backup Operation Failed: Backup Reply receive error");
+				SendMessageToReporting(MessageType.eERROR, "Backup Operation Failed: Backup Reply receive error");
 			}
 		}
 
@@ -1725,18 +1715,15 @@ namespace RegistryInterface
 			// extract the source port
 			portString[1] = sourcePort;
 
-			string msgg;
 			if(!ValidityChecker.isValidString(fileName) || !ValidityChecker.isValidIP(splitString[0]))
 			{
-				msgg = "Restore Operation Failed : due to invaild filename, or invalid src/dest ip";
-				SendMessageToReporting(1, msgg);
+				SendMessageToReporting(MessageType.eERROR, "Restore Operation Failed : due to invaild filename, or invalid src/dest ip");
 				return false;
 			}
 
 			if(ValidityChecker.isLocalOperation(splitString[0]))
 			{
-				msgg = "Restore Operation Failed : due to same src and dest ip";
-				SendMessageToReporting(1, msgg);
+				SendMessageToReporting(MessageType.eERROR, "Restore Operation Failed : due to same src and dest ip");
 				return false;
 			}
 			
@@ -1747,8 +1734,7 @@ namespace RegistryInterface
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				msgg = "Restore Operation Failed : could not be sent ";
-				SendMessageToReporting(1, msgg);
+				SendMessageToReporting(MessageType.eERROR, "Restore Operation Failed : could not be sent ");
 				return false;
 			}
 		}
@@ -1789,20 +1775,20 @@ namespace RegistryInterface
 				if(rMsg.errorMsgType == RegEnumErr.NO_ERROR && status != false)
 				{
 					// build a message which will be sent over the network
-					string hl7MessageBuilt = _MBE.buildMessage(rMsg);
-					// initialize ddthe message builder to the following host-port
+					_messageBuilder.buildMessage(rMsg);
+					// initialize the message builder to the following host-port
 					// and make it send the message  
-					status &= _MBE.send();
+					status &= _messageBuilder.send();
 				}
 				else
 				{
 					status = false;
-					SendMessageToReporting(1, "Restore Operation Failed : due to invalid message");
+					SendMessageToReporting(MessageType.eERROR, "Restore Operation Failed : due to invalid message");
 				}
 
 				if(status)
 				{
-					SendMessageToReporting(2, "Restore Operation Sent");
+					SendMessageToReporting(MessageType.eLOG, "Restore Operation Sent");
 				}
 
 				return status;
@@ -1810,8 +1796,7 @@ namespace RegistryInterface
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				string msgg = "Restore Operation Failed: due to some exception";
-				SendMessageToReporting(1, msgg);
+				SendMessageToReporting(MessageType.eERROR, "Restore Operation Failed: due to some exception");
 				return false;
 			}
 		}
@@ -1830,30 +1815,30 @@ namespace RegistryInterface
 				bool status = _regFileHnd.ifFileReceivedFromWire(fileName, splitString[0]+":"+splitString[1], splitString1[0]+":"+splitString1[1]);
 
 				status &= _regBackup.Restore(fileName, splitString[0], ref rMsg);
-				if(!status) SendMessageToReporting(1, "Restore Operation Failed : due to invalid path/file or invalid message");
+				if(!status) SendMessageToReporting(MessageType.eERROR, "Restore Operation Failed : due to invalid path/file or invalid message");
 	
 				rMsg.destinationIP = rMsg.destinationIP + ":" + splitString1[1];
 				rMsg.sourceIP = rMsg.sourceIP + ":" + splitString[1];
 				// build a message which will be sent over the network
-				string hl7MessageBuilt = _MBE.buildMessage(rMsg);
-				// initialize ddthe message builder to the following host-port
+				_messageBuilder.buildMessage(rMsg);
+				// initialize the message builder to the following host-port
 				// and make it send the message  
-				status &= _MBE.send();
+				status &= _messageBuilder.send();
 				
 				status &= _regFileHnd.deleteFile(fileName);
 				if(!status)
 				{
-					SendMessageToReporting(1, "Restore Operation Failed : could not be replied");
+					SendMessageToReporting(MessageType.eERROR, "Restore Operation Failed : could not be replied");
 				}
 				else
 				{
-					SendMessageToReporting(2, "Restore Operation Succeeded");
+					SendMessageToReporting(MessageType.eLOG, "Restore Operation Succeeded");
 				}
 			}
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				SendMessageToReporting(1, "Restore Operation Failed: due to some exception");
+				SendMessageToReporting(MessageType.eERROR, "Restore Operation Failed: due to some exception");
 			}
 		}
 
@@ -1867,13 +1852,13 @@ namespace RegistryInterface
 				rMsg.destinationIP = splitString[0];
 				rMsg.sourceIP = splitString1[0];
 
-				if(!_regBackup.Restore(fileName, splitString[0], ref rMsg)) SendMessageToReporting(1, "Restore Operation Failed : received error reply");
-				else SendMessageToReporting(2, "Restore Operation Succeeded");
+				if(!_regBackup.Restore(fileName, splitString[0], ref rMsg)) SendMessageToReporting(MessageType.eERROR, "Restore Operation Failed : received error reply");
+				else SendMessageToReporting(MessageType.eLOG, "Restore Operation Succeeded");
 			}
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				SendMessageToReporting(1, "Restore Operation Failed : due to some exception");
+				SendMessageToReporting(MessageType.eERROR, "Restore Operation Failed : due to some exception");
 			}
 		}
 
@@ -1895,14 +1880,14 @@ namespace RegistryInterface
 			try
 			{
 				bool success = _regRollback.SaveStartupRegistry();
-				if(!success) SendMessageToReporting(1, " Save Startup Registry Failed ");
-				else SendMessageToReporting(2, " Save Startup Registry Succeeded");
+				if(!success) SendMessageToReporting(MessageType.eERROR, " Save Startup Registry Failed ");
+				else SendMessageToReporting(MessageType.eLOG, " Save Startup Registry Succeeded");
 				return success;
 			}
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				SendMessageToReporting(1, "Save Startup Registry Failed : due to some exception");
+				SendMessageToReporting(MessageType.eERROR, "Save Startup Registry Failed : due to some exception");
 				return false;
 			}
 		}
@@ -1913,14 +1898,14 @@ namespace RegistryInterface
 			try
 			{
 				bool success = _regRollback.RollBackToStartupRegistry();
-				if(!success) SendMessageToReporting(1, " Rollback to Startup State failed ");
-				else SendMessageToReporting(2, " Rollback to Startup State Succeeded");
+				if(!success) SendMessageToReporting(MessageType.eERROR, " Rollback to Startup State failed ");
+				else SendMessageToReporting(MessageType.eLOG, " Rollback to Startup State Succeeded");
 				return success;
 			}
 			catch(Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				SendMessageToReporting(1, " Rollback to Startup Failed : due to some exception");
+				SendMessageToReporting(MessageType.eERROR, " Rollback to Startup Failed : due to some exception");
 				return false;
 			}
 		}
@@ -1944,30 +1929,25 @@ namespace RegistryInterface
 				portString[0] = GetLocalIP();
 				// extract the source port
 				portString[1] = sourcePort;
-				string msgg;
 				if(!ValidityChecker.isValidString(keyName) || !ValidityChecker.isValidIP(splitString[0]))
 				{
-					msgg = "Rollback Operation Failed: due to invalid msg or key or src ip";
-					SendMessageToReporting(1, msgg);
+					SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed: due to invalid msg or key or src ip");
 					return false;
 				}
 
 				if(!_regRollback.localrollBack(keyName, getOpID()))
 				{
-					msgg = "Rollback Operation Failed : due to invalid key or protected key";
-					SendMessageToReporting(1, msgg);
+					SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed : due to invalid key or protected key");
 					return false;
 				}
 
-				msgg = "Rollback Operation Succeeded";
-				SendMessageToReporting(2, msgg);
+				SendMessageToReporting(MessageType.eLOG, "Rollback Operation Succeeded");
 				return true;
 			}
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				string msgg = "Rollback Operation Failed: due to some exception";
-				SendMessageToReporting(1, msgg);
+				SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed: due to some exception");
 				return false;
 			}
 		}
@@ -1984,18 +1964,15 @@ namespace RegistryInterface
 			if(splitString[0] == portString[0])
 				return localrollBack(keyName, destIP);
 
-			string msgg;
 			if(!ValidityChecker.isValidString(keyName) || !ValidityChecker.isValidIP(splitString[0]))
 			{
-				msgg = "Rollback Operation Failed: due to invalid msg or key or src/dest ip";
-				SendMessageToReporting(1, msgg);
+				SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed: due to invalid msg or key or src/dest ip");
 				return false;
 			}
 
 			if(ValidityChecker.isLocalOperation(splitString[0]))
 			{
-				msgg = "Rollback Operation Failed: due to same src/dest ip";
-				SendMessageToReporting(1, msgg);
+				SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed: due to same src/dest ip");
 				return false;
 			}
 
@@ -2007,8 +1984,7 @@ namespace RegistryInterface
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				msgg = "Rollback Operation Failed: due to some exception";
-				SendMessageToReporting(1, msgg);
+				SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed: due to some exception");
 				return false;
 			}
 		}
@@ -2038,26 +2014,25 @@ namespace RegistryInterface
 				if(rMsg.errorMsgType == RegEnumErr.NO_ERROR && status != false)
 				{
 					// build a message which will be sent over the network
-					string hl7MessageBuilt = _MBE.buildMessage(rMsg);
-					// initialize ddthe message builder to the following host-port
+					_messageBuilder.buildMessage(rMsg);
+					// initialize the message builder to the following host-port
 					// and make it send the message  
-					status &= _MBE.send();
+					status &= _messageBuilder.send();
 				}
 				else
 				{
 					status = false;
-					SendMessageToReporting(1, "Rollback Operation Failed : due to protected key");
+					SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed : due to protected key");
 				}
 
 				if(status)
-					SendMessageToReporting(2, "Rollback Operation Succeeded");
+					SendMessageToReporting(MessageType.eLOG, "Rollback Operation Succeeded");
 				return status;
 			}
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				string msgg = "Rollback Operation Failed : due to some exception";
-				SendMessageToReporting(1, msgg);
+				SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed : due to some exception");
 				return false;
 			}
 		}
@@ -2076,30 +2051,27 @@ namespace RegistryInterface
 
 				if(!status) 
 				{
-					string msgg = "Rollback Operation Failed : due to invalid key or protected key";
-					SendMessageToReporting(1, msgg);
+					SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed : due to invalid key or protected key");
 				}
 
 				rMsg.destinationIP = rMsg.destinationIP + ":" + splitString1[1];
 				rMsg.sourceIP = rMsg.sourceIP + ":" + splitString[1];
 				// build a message which will be sent over the network
-				string hl7MessageBuilt = _MBE.buildMessage(rMsg);
-				// initialize ddthe message builder to the following host-port
+				_messageBuilder.buildMessage(rMsg);
+				// initialize the message builder to the following host-port
 				// and make it send the message  
-				status &= _MBE.send();
+				status &= _messageBuilder.send();
 				if(!status)
 				{
-					string msgg = "Rollback Operation Failed : due to invalid key or protected key";
-					SendMessageToReporting(1, msgg);
+					SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed : due to invalid key or protected key");
 				}
 				else
-					SendMessageToReporting(2, "Rollback Operation Succeeded");
+					SendMessageToReporting(MessageType.eLOG, "Rollback Operation Succeeded");
 			}
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				string msgg = "Rollback Operation Failed : due to some exception";
-				SendMessageToReporting(1, msgg);
+				SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed : due to some exception");
 			}
 		}
 
@@ -2113,13 +2085,13 @@ namespace RegistryInterface
 				rMsg.regkeyObject.destinationIP = splitString1[0];
 				rMsg.sourceIP = splitString1[0];
 
-				if(!_regRollback.Rollback(keyName, splitString[0], ref rMsg)) SendMessageToReporting(1, "Rollback Operation Failed: error reply");
-				else SendMessageToReporting(2, "Rollback Operation Succeeded");
+				if(!_regRollback.Rollback(keyName, splitString[0], ref rMsg)) SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed: error reply");
+				else SendMessageToReporting(MessageType.eLOG, "Rollback Operation Succeeded");
 			}
 			catch (Exception e)
 			{
 				System.Console.WriteLine("\n {0}", e.Message);
-				SendMessageToReporting(1, "Rollback Operation Failed: due to some exception");
+				SendMessageToReporting(MessageType.eERROR, "Rollback Operation Failed: due to some exception");
 			}
 		}
 
