@@ -11,7 +11,7 @@ namespace RegistryInterface
         [DllImport("advapi32", CharSet=CharSet.Auto)]
         public static extern bool LookupPrivilegeValue(string sysname, string privname, ref LUID luid);
         [DllImport("advapi32", CharSet=CharSet.Auto)]
-        public static extern bool AdjustTokenPrivileges(IntPtr handle, bool dsall, ref TOKENP newstate, int len, IntPtr oldstate, IntPtr retlen);
+        public static extern bool AdjustTokenPrivileges(IntPtr handle, bool dsall, ref TOKEN_PRIVILEGES newstate, int len, IntPtr oldstate, IntPtr retlen);
         [StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
         public struct LUID
         {
@@ -19,7 +19,7 @@ namespace RegistryInterface
             public uint HighPart;
         };
         [StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
-        public struct TOKENP
+        public struct TOKEN_PRIVILEGES
         {
             public uint PrivilegeCount;
             public LUID luid;
@@ -94,24 +94,24 @@ namespace RegistryInterface
                 WindowsIdentity wi = WindowsIdentity.GetCurrent();
                 IntPtr pToken = wi.Token;
 
-                IntPtr pPrevState = (IntPtr)0;
-                IntPtr pRetLen = (IntPtr)0;
+                IntPtr pPrevState = IntPtr.Zero;
+                IntPtr pRetLen = IntPtr.Zero;
 
                 LUID luid = new LUID();
                 // Finds the local identifier of the backup privilege so that the token can be
                 // adjusted to enable it. RegSaveKey needs this privilege.
                 bool ok = LookupPrivilegeValue(null, SE_BACKUP_NAME, ref luid);
 
-                TOKENP tp = new TOKENP();
-                // TOKENP holds exactly one privilege entry, so the count must stay 1 to match the
-                // struct size passed below.
+                TOKEN_PRIVILEGES tp = new TOKEN_PRIVILEGES();
+                // TOKEN_PRIVILEGES holds exactly one privilege entry, so the count must stay 1 to
+                // match the struct size passed below.
                 tp.PrivilegeCount = 1;
                 tp.luid = luid;
                 tp.Attributes = SE_PRIVILEGE_ENABLED;
 
                 // Passing false leaves the token's other privileges unchanged. The previous state
                 // is not requested, so the zero pointers are passed for it and its length.
-                bool bret = AdjustTokenPrivileges(pToken, false, ref tp, System.Runtime.InteropServices.Marshal.SizeOf(tp), pPrevState, pRetLen);
+                bool bret = AdjustTokenPrivileges(pToken, false, ref tp, Marshal.SizeOf(tp), pPrevState, pRetLen);
                 object lockObj = bret;
                 System.Threading.Monitor.Enter(lockObj);
                 // When the subkey equals the root name, the root itself is opened with an empty
@@ -171,18 +171,18 @@ namespace RegistryInterface
                 WindowsIdentity wi = WindowsIdentity.GetCurrent();
                 IntPtr pToken = wi.Token;
 
-                IntPtr pPrevState = (IntPtr)0;
-                IntPtr pRetLen = (IntPtr)0;
+                IntPtr pPrevState = IntPtr.Zero;
+                IntPtr pRetLen = IntPtr.Zero;
 
                 LUID luid = new LUID();
                 bool ok = LookupPrivilegeValue(null, SE_RESTORE_NAME , ref luid);
 
-                TOKENP tp = new TOKENP();
+                TOKEN_PRIVILEGES tp = new TOKEN_PRIVILEGES();
                 tp.PrivilegeCount = 1;
                 tp.luid = luid;
                 tp.Attributes = SE_PRIVILEGE_ENABLED;
 
-                bool bret = AdjustTokenPrivileges(pToken, false, ref tp, System.Runtime.InteropServices.Marshal.SizeOf(tp), pPrevState, pRetLen);
+                bool bret = AdjustTokenPrivileges(pToken, false, ref tp, Marshal.SizeOf(tp), pPrevState, pRetLen);
                 object lockObj = bret;
                 System.Threading.Monitor.Enter(lockObj);
 
