@@ -259,9 +259,9 @@ namespace P2PCS
                   {
                       if ((string)selected[i] == (string)ro.entryNames[j])
                       {
-                          temp.entryNames.Add((string)ro.entryNames[j]);
-                          temp.entryTypes.Add((string)ro.entryTypes[j]);
-                          temp.entryValues.Add((string)ro.entryValues[j]);
+                          temp.entryNames.Add(ro.entryNames[j]);
+                          temp.entryTypes.Add(ro.entryTypes[j]);
+                          temp.entryValues.Add(ro.entryValues[j]);
                       }
                   }
               }
@@ -397,7 +397,7 @@ namespace P2PCS
                       getRemoteFiles = msg.getDirectoryInfo();
                   else
                       getRemoteFiles = filerep.getSelectedFilesRemote(msg.getDirectoryInfo(), msg.getFiles());
-                  DateTime remotesystemtime = (DateTime)msg.getSystemTime();
+                  DateTime remotesystemtime = msg.getSystemTime();
                   ArrayList getLocalFiles = new ArrayList();
                   
                   if (msg.getCommand() == "L->R")

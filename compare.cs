@@ -169,10 +169,10 @@ namespace P2PCS
 					if( ((string)destvalues.entryNames[i])== ((string)sourcevalues.entryNames[j]) && ((string)destvalues.entryTypes[i])== ((string)sourcevalues.entryTypes[j]) && ((string)destvalues.entryValues[i])!= ((string)sourcevalues.entryValues[j]))
 					{
 
-						destEqualValues.Add((string)destvalues.entryValues[i]) ;
-						sourceEqualValues.Add((string)sourcevalues.entryValues[j]);
-						types.Add((string)sourcevalues.entryTypes[j]);
-						equalnames.Add((string)sourcevalues.entryNames[j]);						
+						destEqualValues.Add(destvalues.entryValues[i]) ;
+						sourceEqualValues.Add(sourcevalues.entryValues[j]);
+						types.Add(sourcevalues.entryTypes[j]);
+						equalnames.Add(sourcevalues.entryNames[j]);						
 					}
 				}
 
@@ -214,16 +214,16 @@ namespace P2PCS
 			compareInfo = compareInfo + "Following reg key values will be overwritten\r\n\r\n";
 			for(int i=0;i<equalnames.Count;i++)
 			{
-				compareInfo = compareInfo+"Name = "+(string)equalnames[i]+"\r\nType = "+(string)types[i]+"\r\n";			
-				compareInfo = compareInfo+"Old Value = "+(string)destEqualValues[i]+"\r\nNew Value = "+(string)sourceEqualValues[i]+"\r\n\r\n";
+				compareInfo = compareInfo+"Name = "+equalnames[i]+"\r\nType = "+types[i]+"\r\n";			
+				compareInfo = compareInfo+"Old Value = "+destEqualValues[i]+"\r\nNew Value = "+sourceEqualValues[i]+"\r\n\r\n";
 				
 			}
 		
 			compareInfo = compareInfo + "\r\n\r\nFollowing reg key values will be deleted\r\n\r\n";
 			foreach(int index in deletedNamesIndex)
 			{
-				compareInfo = compareInfo+"Name = "+(string)destvalues.entryNames[index]+"\r\nType = "+(string)destvalues.entryTypes[index]+"\r\n";			
-				compareInfo = compareInfo+"Value = "+(string)destvalues.entryValues[index]+"\r\n\r\n";
+				compareInfo = compareInfo+"Name = "+destvalues.entryNames[index]+"\r\nType = "+destvalues.entryTypes[index]+"\r\n";			
+				compareInfo = compareInfo+"Value = "+destvalues.entryValues[index]+"\r\n\r\n";
 			}
 
 			// Registry sections end with line breaks, not ", ", so this trim leaves the text

@@ -10,8 +10,7 @@ namespace BlockQueue
 
         public BlockingQueue()
         {
-            Queue q = new Queue();
-            blockingQ = Queue.Synchronized(q);      // Synchronize the queue
+            blockingQ = Queue.Synchronized(new Queue());      // Synchronize the queue
             ev = new ManualResetEvent(false);
         }
 

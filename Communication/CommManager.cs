@@ -204,7 +204,7 @@ namespace Communication
     {
       try
       {
-        int Temp = Int32.Parse(PortNum);
+        Int32.Parse(PortNum);
       }
       catch 
       { 
@@ -288,8 +288,7 @@ namespace Communication
     // local machine
     private void reportToLocalMachine() 
     {
-      string Message = "";
-      Message = combineThem(status, report, Msg);
+      string Message = combineThem(status, report, Msg);
       MyReceiver.enQReceiveQ(Message);
     }
   }

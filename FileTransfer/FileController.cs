@@ -248,7 +248,6 @@ namespace FileTransfer
 					count++;
 					foreach(string f in files)
 					{
-						string s = Path.GetFileName(f);
 						alist.Add(Path.GetFileName(f));		
 					}
 				}
@@ -258,7 +257,6 @@ namespace FileTransfer
 					count += files.Length;
 					foreach(string f in files)
 					{
-						string s = Path.GetFileName(f);
 						alist.Add(Path.GetFileName(f));		
 					}
 						
@@ -266,8 +264,7 @@ namespace FileTransfer
 			}
 			if(count == 0 || count != alist.Count)
 			{
-				string[] arr = new string[0];
-				return arr;
+				return new string[0];
 			}
 			else
 			{
@@ -292,8 +289,7 @@ namespace FileTransfer
 			//handle a string like a:*.*:c:*.times new roman,*.calculator
 			//simplfy it into file
 			//first handle the patterns
-			string temp =(string) filename.Clone();
-			string[] wildcards = temp.Split(':');
+			string[] wildcards = filename.Split(':');
 			//for each one get the pattern
 			string[] files = resolvePatterns(source,wildcards);
 				
@@ -329,9 +325,8 @@ namespace FileTransfer
 
 					for(int chunk=0;chunk<no;chunk++)
 					{ 
-						//clone an object before giving it to FileSend.SendFile()
-						FileMessage  clone_ftrans = new FileMessage();
-						clone_ftrans = temp_ftrans;
+						//the chunk travels in the same object that FileSend.SendFile() fills
+						FileMessage  clone_ftrans = temp_ftrans;
 
 						//Set the default file data as an empty string
 						clone_ftrans.setFileData("");
@@ -530,8 +525,7 @@ namespace FileTransfer
 			
 				if(fileNames_toUse.Length == 0)
 				{
-					string s = "File Copy Operation Failed..One or more files could not be found on source machine.";
-					LogMessage(s);
+					LogMessage("File Copy Operation Failed..One or more files could not be found on source machine.");
 					return true;
 
 				}
@@ -689,8 +683,7 @@ namespace FileTransfer
 			
 				if(fileNames_toUse.Length == 0)
 				{
-					string s = "File Match Operation Failed..One or more files could not be found on source machine.";
-					LogMessage(s);
+					LogMessage("File Match Operation Failed..One or more files could not be found on source machine.");
 					return true;
 
 				}
@@ -942,9 +935,8 @@ namespace FileTransfer
 					if(ropinfo.RecordFileInfo(ftrans.getFileName()) == true && ropinfo.getStatus() == true)
 					{
 						//its complete log a message
-						string s = "File Recieved:" + ftrans.getFileName() +
-							" from : " + ftrans.getSourceIp();
-						LogMessage(s);
+						LogMessage("File Recieved:" + ftrans.getFileName() +
+							" from : " + ftrans.getSourceIp());
 					}
 				
 					//Set the source path in the file message to the temp path
@@ -973,9 +965,8 @@ namespace FileTransfer
 					if(ropinfo.RecordFileInfo(ftrans.getFileName()) == true && ropinfo.getStatus() == true)
 					{
 						//its complete log a message
-						string s = "File Recieved:" + ftrans.getFileName() +
-							" from : " + ftrans.getSourceIp();
-						LogMessage(s);
+						LogMessage("File Recieved:" + ftrans.getFileName() +
+							" from : " + ftrans.getSourceIp());
 					}
 					//Set the source path in the file message to the temp path
 					//the temp path on this machine
@@ -1016,8 +1007,7 @@ namespace FileTransfer
 						//enable on demand timers
 						OpTimer opt = new OpTimer(this,ftrans.getOperation_No());
 
-						string s = ftrans.getObjType() + "Request sent to " + ftrans.getDestIp() +"for" + ftrans.getOperationType() + "ing files to " + ftrans.getSourceIp();
-						LogMessage(s);
+						LogMessage(ftrans.getObjType() + "Request sent to " + ftrans.getDestIp() +"for" + ftrans.getOperationType() + "ing files to " + ftrans.getSourceIp());
 						
 						
 					}
@@ -1027,8 +1017,7 @@ namespace FileTransfer
 
 						if(lopinfo.markchunk(ftrans.getFileName()) && ftrans.getType() == "remote")
 						{
-							string s = " " + ftrans.getFileName() + " Sent to : " + ftrans.getDestIp();
-							LogMessage(s);
+							LogMessage(" " + ftrans.getFileName() + " Sent to : " + ftrans.getDestIp());
 						}
 			
 						//update the file count
@@ -1037,8 +1026,7 @@ namespace FileTransfer
 							
 							if(ftrans.getType() == "local")
 							{
-								string s = ftrans.getObjType() + "Request sent to " + ftrans.getDestIp() +"for" + ftrans.getOperationType() + "ing files to " + ftrans.getSourceIp();
-								LogMessage(s);
+								LogMessage(ftrans.getObjType() + "Request sent to " + ftrans.getDestIp() +"for" + ftrans.getOperationType() + "ing files to " + ftrans.getSourceIp());
 							}
 							
 							//enable on demand timers

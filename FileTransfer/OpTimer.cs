@@ -2,18 +2,18 @@ namespace FileTransfer
 {
     public class OpTimer
     {
-        private System.Timers.Timer T;
-        private FileController F = null;
+        private System.Timers.Timer timer;
+        private FileController controller = null;
 
         //-------< Construction sets timer >-------------
-        public OpTimer(FileController Fcont, int Num)
+        public OpTimer(FileController fileController, int Num)
         {
-            F = Fcont;
-            T = new System.Timers.Timer(); ;
-            T.Enabled = true;
-            T.Elapsed += new System.Timers.ElapsedEventHandler(OnTheTimedEvent);
-            F.EnableTimer(this, Num);
-            T.Interval = 40000; // setw timer for fourty seconds 
+            controller = fileController;
+            timer = new System.Timers.Timer();
+            timer.Enabled = true;
+            timer.Elapsed += new System.Timers.ElapsedEventHandler(OnTheTimedEvent);
+            controller.EnableTimer(this, Num);
+            timer.Interval = 40000; // set the timer for forty seconds 
         }
 
 
@@ -21,8 +21,8 @@ namespace FileTransfer
         private void OnTheTimedEvent(object sender,
         System.Timers.ElapsedEventArgs e)
         {
-            T.Enabled = false;
-            F.RemoveTimer(this);
+            timer.Enabled = false;
+            controller.RemoveTimer(this);
         }
 
     }

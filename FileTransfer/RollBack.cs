@@ -81,11 +81,9 @@ namespace FileTransfer
             }
         }
         //----< strip destination port form ip address for user ease>-------------
-        private void strikeIp(ref string ip)
+        private void stripPort(ref string ip)
         {
-            string val = ip;
-            string[] vals = val.Split(':');
-            ip = vals[0];
+            ip = ip.Split(':')[0];
         }
         //--------< Creating a temporary directory if one >-------------
         //--------< directory with same name is prasent clears >---------
@@ -93,7 +91,7 @@ namespace FileTransfer
         public string createTempDirectory(string destdir, string ip)
         {
             completeName(ref destdir);
-            strikeIp(ref ip);
+            stripPort(ref ip);
             destdir = destdir + "temp_" + ip;
             if (Directory.Exists(destdir))
             {
@@ -107,8 +105,8 @@ namespace FileTransfer
         public void removeTempDirectory(string temp)
         {
             TempDirs.Remove(temp);
-            bool j = clearDir(temp);
-            bool i = deleteDir(temp);
+            clearDir(temp);
+            deleteDir(temp);
         }
 
         //--------< Creating a rollback directory >------------
@@ -127,8 +125,7 @@ namespace FileTransfer
             }
             //------< create a new one >---------
             completeName(ref destdir);
-            DateTime tcur;
-            tcur = DateTime.Now;
+            DateTime tcur = DateTime.Now;
             string day = tcur.Day.ToString();
             string month = tcur.Month.ToString();
             string year = tcur.Year.ToString();
@@ -136,7 +133,7 @@ namespace FileTransfer
             string min = tcur.Minute.ToString();
             string sec = tcur.Second.ToString();
             string temp = month + "." + day + "." + year + "_" + hour + "." + min + "." + sec;
-            strikeIp(ref ip); // remove port num 
+            stripPort(ref ip); // remove port num 
             destdir = destdir + "RollBack_" + ip + "_" + temp;
             RollBackTab.Add(prevName, destdir);
             RollBackDirs.Add(destdir);
@@ -152,7 +149,7 @@ namespace FileTransfer
                 name = Path.GetFileName(s);
                 rdirname = s;
                 string[] names = name.Split('_');
-                strikeIp(ref ip);
+                stripPort(ref ip);
                 if (names[1].CompareTo(ip) == 0)
                     return true;
             }
@@ -201,17 +198,17 @@ namespace FileTransfer
             IEnumerator iq = RollBackDirs.GetEnumerator();
             while (iq.MoveNext())
             {
-                string hfile;
-                hfile = iq.Current.ToString();
-                if (clearDir(hfile) && deleteDir(hfile)) ;
+                string hfile = iq.Current.ToString();
+                if (clearDir(hfile))
+                    deleteDir(hfile);
             }
 
             IEnumerator iq1 = TempDirs.GetEnumerator();
             while (iq1.MoveNext())
             {
-                string hfile;
-                hfile = iq1.Current.ToString();
-                if (clearDir(hfile) && deleteDir(hfile)) ;
+                string hfile = iq1.Current.ToString();
+                if (clearDir(hfile))
+                    deleteDir(hfile);
             }
             TempDirs.Clear();
             RollBackDirs.Clear();

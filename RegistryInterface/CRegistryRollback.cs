@@ -811,7 +811,7 @@ namespace RegistryInterface
 			
 			foreach ( string filename in filenames )
 			{
-				deleteSearchPath = (string)filename;
+				deleteSearchPath = filename;
 
 				if ( !this._fileHandler.deleteFile( deleteSearchPath ,keyName ) )
 				{

@@ -204,8 +204,7 @@ namespace RegistryInterface
 		{
 			while(true)
 			{
-				object tempobj = (object)bQ.deQ();
-				RegistryMessage _rmsg = (RegistryMessage)tempobj;
+				RegistryMessage _rmsg = (RegistryMessage)bQ.deQ();
 				processMessage(ref _rmsg);
 			}
 		}
