@@ -10,8 +10,8 @@ namespace FTPREGCOM
         /// These tables are static, so all instances share them; they are made once, so a new
         /// instance keeps the history and the lock objects of the others.
         /// </summary>
-        private static Hashtable _fileTransferedTable = new System.Collections.Hashtable();
-        private static Hashtable _fileReceivedTable = new System.Collections.Hashtable();
+        private static Hashtable _fileTransferedTable = new Hashtable();
+        private static Hashtable _fileReceivedTable = new Hashtable();
         public struct fileEntry
         {
             public string filename;

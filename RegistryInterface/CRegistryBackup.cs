@@ -445,11 +445,11 @@ namespace RegistryInterface
 			IPHostEntry host;
 			string hostString	= Dns.GetHostName();
 			host = Dns.GetHostByName(hostString);
-			IPAddress[] ml = host.AddressList;
+			IPAddress[] addresses = host.AddressList;
 			// A host with several addresses, or none, gives "", so no message IP matches it and
 			// the message falls into the "neither end" branch.
-			if(ml.Length == 1)
-				return ml[0].ToString();
+			if(addresses.Length == 1)
+				return addresses[0].ToString();
 			else
 				return "";
 		}

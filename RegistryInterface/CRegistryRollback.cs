@@ -741,16 +741,16 @@ namespace RegistryInterface
 				currentdirectory=Directory.GetCurrentDirectory();
 				string tempkeyname= ValidityChecker.getKeyfromFileName(rollbackFileName);
 		
-				string[] tkey_ary;
+				string[] keyParts;
 				string tkey="";
-				tkey_ary=tempkeyname.Split(new Char [] {'\\'});
+				keyParts=tempkeyname.Split(new Char [] {'\\'});
 
-				for (int i = 0; i < tkey_ary.Length - 1; i++)
+				for (int i = 0; i < keyParts.Length - 1; i++)
 				{
-					tkey = tkey + tkey_ary[i] + "=";
+					tkey = tkey + keyParts[i] + "=";
 				}
 
-				tkey = tkey + tkey_ary[tkey_ary.Length-1];
+				tkey = tkey + keyParts[keyParts.Length-1];
 
 
 				filenames = Directory.GetFiles(this._fileHandler.pathName + this.localrollbackDirectory, "*~" + tkey +"~*.rbk");

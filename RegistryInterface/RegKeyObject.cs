@@ -7,13 +7,11 @@ using System.Collections;
 
 namespace RegistryInterface
 {
-    using schemeForRegistryKey = String;
-
     public class RegKeyObject
     {
         #region private members
-        private schemeForRegistryKey _destinationIP;     // destination to store the registry key
-        private schemeForRegistryKey _keyName;           // name of the registry key
+        private string _destinationIP;     // destination to store the registry key
+        private string _keyName;           // name of the registry key
         private int _valueCount;                         // count of Properties in the registry key
         private ArrayList _entryNames;                   // ArrayList to store names of each property
         private ArrayList _entryTypes;                   // ArrayList to store types of each property
@@ -47,12 +45,12 @@ namespace RegistryInterface
                     _children = new ArrayList();
             }
         }
-        public schemeForRegistryKey destinationIP
+        public string destinationIP
         {
             get { return _destinationIP; }
             set { _destinationIP = value; }
         }
-        public schemeForRegistryKey keyName
+        public string keyName
         {
             get { return _keyName; }
             set

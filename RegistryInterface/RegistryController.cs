@@ -213,7 +213,7 @@ namespace RegistryInterface
 		{
 			// if the communication layer has reported a status for the message
 			if(_rmsg.commStatus == "Success" || _rmsg.commStatus == "Failure")
-				SendMessageToReporting(MessageType.eERROR, " Communication returned " + _rmsg.commStatus.ToString() + " for " + _rmsg.messageType.ToString());
+				SendMessageToReporting(MessageType.eERROR, " Communication returned " + _rmsg.commStatus + " for " + _rmsg.messageType.ToString());
 			else
 			{
 				// make the service appropriate means

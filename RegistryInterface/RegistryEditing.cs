@@ -49,7 +49,7 @@ namespace RegistryInterface
 			return ((str!=null) && (str !="")&&(str!=" "));
 		}
 		/// <summary>
-		/// This method gets the values given the key-name (ex: HKEY_CRURRENT_USER\\Sotfware\\microsoft\\windows)
+		/// This method gets the values given the key-name (ex: HKEY_CURRENT_USER\\Software\\microsoft\\windows)
 		/// </summary>
 		public bool getValue(string keyName, ref RegistryMessage rm)
 		{
@@ -624,12 +624,12 @@ namespace RegistryInterface
 		/// </summary>
 		public static void Main()
 		{
-			Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.CurrentConfig;
-			Microsoft.Win32.RegistryKey regbmem = hklm.OpenSubKey("Software\\Fonts",true);
-			regbmem.SetValue("LogPixels",96);
-			regbmem.SetValue("FIXEDFON.FON","vvvvv.fon");
-			regbmem.Close();
-			hklm.Close();
+			Microsoft.Win32.RegistryKey config = Microsoft.Win32.Registry.CurrentConfig;
+			Microsoft.Win32.RegistryKey fonts = config.OpenSubKey("Software\\Fonts",true);
+			fonts.SetValue("LogPixels",96);
+			fonts.SetValue("FIXEDFON.FON","vvvvv.fon");
+			fonts.Close();
+			config.Close();
 		}
 	}
 }

@@ -7,8 +7,6 @@ using System;
 
 namespace RegistryInterface
 {
-    using schemeForRegistryKey = String;       // schema for registry key
-
     /////////////////////////////////////////////////////////////////////////
     // enum declarations for error constants
     // these constants are used while sending errors from remote to local repository package
@@ -68,18 +66,18 @@ namespace RegistryInterface
     public class RegistryMessage
     {
         #region private members
-        private schemeForRegistryKey _sourceIP;      // source package's IP address
-        private schemeForRegistryKey _destinationIP; // destination package's IP address
-        private schemeForRegistryKey _operationID;   // unique ID to identify every operation individually
-        private schemeForRegistryKey _fileName;      // name of the file passed through the message
-        private schemeForRegistryKey _fileContent;   //  content of the data passed through the message
+        private string _sourceIP;      // source package's IP address
+        private string _destinationIP; // destination package's IP address
+        private string _operationID;   // unique ID to identify every operation individually
+        private string _fileName;      // name of the file passed through the message
+        private string _fileContent;   //  content of the data passed through the message
 
         private RegEnumErr _errorMsgType;            // error message type
-        private schemeForRegistryKey _errorText;     // error message text which describes the error
+        private string _errorText;     // error message text which describes the error
 
         private RegEnumMsg _messageType;             // message type
         private RegKeyObject _regkeyObject;          // object to retrieve registry keys' information remotely
-        private schemeForRegistryKey _commStatus;    // Communication: Success, Failure, Don't Care in dependency stage
+        private string _commStatus;    // Communication: Success, Failure, Don't Care in dependency stage
         #endregion private members
 
         #region Class Constructor
@@ -110,7 +108,7 @@ namespace RegistryInterface
 
         #region public properties
         // commStatus property to set and get communication status
-        public schemeForRegistryKey commStatus
+        public string commStatus
         {
             get { return _commStatus; }
             set
@@ -125,21 +123,21 @@ namespace RegistryInterface
         }
 
         // sourceIP property to set and get source IP address
-        public schemeForRegistryKey sourceIP
+        public string sourceIP
         {
             get { return _sourceIP; }
             set { _sourceIP = value; }
         }
 
         // destinationIP property to set and get destination IP address
-        public schemeForRegistryKey destinationIP
+        public string destinationIP
         {
             get { return _destinationIP; }
             set { _destinationIP = value; }
         }
 
         // operationID property to set and get unique operation ID
-        public schemeForRegistryKey operationID
+        public string operationID
         {
             get { return _operationID; }
             set
@@ -171,14 +169,14 @@ namespace RegistryInterface
         }
 
         // errorText property to set and get error message text
-        public schemeForRegistryKey errorText
+        public string errorText
         {
             get { return _errorText; }
             set { _errorText = value; }
         }
 
         // fileName property to set and get file Name
-        public schemeForRegistryKey fileName
+        public string fileName
         {
             get { return _fileName; }
             set
@@ -193,7 +191,7 @@ namespace RegistryInterface
         }
 
         // fileContent property to set and get content of the data
-        public schemeForRegistryKey fileContent
+        public string fileContent
         {
             get { return _fileContent; }
             set { _fileContent = value; }
