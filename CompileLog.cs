@@ -195,7 +195,6 @@ namespace P2PCS
               }
               else if (tempmsgcode.IndexOf("<GETVALUES>") != -1)
               {
-                  RegKeyObject tempRegKeyObj = msg.getkeyObj();
                   bool _script = false;
                   if (tempmsgcode.IndexOf("Script") != -1) _script = true;
                   DisplayInRegTree(msg.getSourcePath(), msg.getRemoteIP(), msg.getkeyObj(), "<GETVALUES>", _script);
@@ -203,7 +202,7 @@ namespace P2PCS
               else if ((tempmsgcode.IndexOf("<GETCOPY>") != -1) || (tempmsgcode.IndexOf("<GETMATCH>") != -1))//comparison message
               {
                   RepRegKeyObject tempGetValueForKeyObj = new RepRegKeyObject();
-                  RegKeyObject source = new RegKeyObject(), dest = new RegKeyObject(), temp = new RegKeyObject();
+                  RegKeyObject source, dest, temp;
                   if (msg.getCommand() == "L->R")
                   {
                       tempGetValueForKeyObj.setSelectedNames(msg.getSelectedNames());
@@ -222,7 +221,7 @@ namespace P2PCS
                   bool _script = false;
                   if (tempmsgcode.IndexOf("Script") != -1)
                       _script = true;
-                  string comparestat = "";
+                  string comparestat;
                   if (msg.getCommand().IndexOf("L->R") != -1)
                       if (tempmsgcode.IndexOf("<GETCOPY>") != -1)
                       {
@@ -392,13 +391,13 @@ namespace P2PCS
               else if ((tempmsgcode.IndexOf("<COPY GET>") != -1) || (tempmsgcode.IndexOf("<MATCH GET>") != -1))//comparison message
               {
                   fileReporting filerep = new fileReporting();
-                  ArrayList getRemoteFiles = new ArrayList();
+                  ArrayList getRemoteFiles;
                   if (msg.getCommand() == "L->R")
                       getRemoteFiles = msg.getDirectoryInfo();
                   else
                       getRemoteFiles = filerep.getSelectedFilesRemote(msg.getDirectoryInfo(), msg.getFiles());
                   DateTime remotesystemtime = msg.getSystemTime();
-                  ArrayList getLocalFiles = new ArrayList();
+                  ArrayList getLocalFiles;
                   
                   if (msg.getCommand() == "L->R")
                     getLocalFiles = filerep.getSelectedFilesLocal(msg.getDestPath(), msg.getFiles());

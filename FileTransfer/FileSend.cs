@@ -109,9 +109,8 @@ namespace FileTransfer
 				{
 					byte[] buffer = new byte[size];
 					fs.Seek(num * chunksize, SeekOrigin.Begin);
-					int count = fs.Read(buffer, 0, (int)size);
-					string encode = Convert.ToBase64String(buffer, 0, (int)size);
-					return encode;
+					fs.Read(buffer, 0, (int)size);
+					return Convert.ToBase64String(buffer, 0, (int)size);
 				}
 				finally
 				{
@@ -160,4 +159,4 @@ namespace FileTransfer
             set { _SleepMilliSecs = value; }
         }
 	}
-}//end of namesapce
+}//end of namespace

@@ -192,7 +192,7 @@ namespace RegistryInterface
 		{
 			string changedFileName	= changeFilenameWE(fileName, hiveKey);
     	
-			if(!_hivesupport.unloadHiveFromFile(changedFileName, findRemainderKey(hiveKey), findRoot(hiveKey)))
+			if(!_hivesupport.writeHiveToFile(changedFileName, findRemainderKey(hiveKey), findRoot(hiveKey)))
 			{
 				Console.WriteLine("\n Error in saving \n");
 				return false;

@@ -21,7 +21,7 @@ namespace RegistryInterface
 				return false;
 		}
 		
-		public bool unloadHiveFromFile(string fileName, string subKey, string rootKey)
+		public bool writeHiveToFile(string fileName, string subKey, string rootKey)
 		{
             if(w32.saveHive(fileName,subKey,rootKey)==1)
 				return true;
