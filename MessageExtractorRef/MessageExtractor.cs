@@ -136,7 +136,7 @@ namespace MessageExtractorRef
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any exception other than those caught per message ends the loop, and with it the
                 // receive thread.

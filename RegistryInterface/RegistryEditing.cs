@@ -94,7 +94,7 @@ namespace RegistryInterface
 								rm.regkeyObject.valueCount++;
 
 							}
-							catch(Exception e)
+							catch(Exception)
 							{
 								// Remove the added name and type.
 								if (rm.regkeyObject.entryNames.Count > rm.regkeyObject.entryTypes.Count)
@@ -112,7 +112,7 @@ namespace RegistryInterface
 
 						rkey.Close();
 					}
-					catch(Exception e)
+					catch(Exception)
 					{
 						rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR; 
 						return false;
@@ -121,7 +121,7 @@ namespace RegistryInterface
 				}
 				return false;
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return false; 
 			}
@@ -171,7 +171,7 @@ namespace RegistryInterface
 							rm.regkeyObject.Children.Add(str);
 						rkey.Close();
 					}
-					catch(Exception  e)
+					catch(Exception)
 					{
 						rm.errorMsgType = RegEnumErr.RETRIEVE_REPLY_ERROR; 
 						rkey.Close();
@@ -181,7 +181,7 @@ namespace RegistryInterface
 				}
 				return false;
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return false;
 			}
@@ -231,14 +231,14 @@ namespace RegistryInterface
 						}
 					}
 				}
-				catch(Exception e)
+				catch(Exception)
 				{
 					return false;
 				}
 				return false;
 				//do nothing this if for registry messages other than edit_value
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return false;
 			}
@@ -324,7 +324,7 @@ namespace RegistryInterface
 						else
 							return false;
 					}
-					catch(Exception e)
+					catch(Exception)
 					{
 						return false;
 					}
@@ -346,7 +346,7 @@ namespace RegistryInterface
 						rkey.Close();
 
 					}
-					catch(Exception e)
+					catch(Exception)
 					{
 						rkey.Close();
 						return false;
@@ -354,7 +354,7 @@ namespace RegistryInterface
 				}
 				return true;
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return false;
 			}
@@ -414,7 +414,7 @@ namespace RegistryInterface
 							return false;
 						}
 					}
-					catch(Exception e)
+					catch(Exception)
 					{
 						rkey.Close();
 						return false;
@@ -428,7 +428,7 @@ namespace RegistryInterface
 				}
 				return true;
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return false;
 			}
@@ -487,7 +487,7 @@ namespace RegistryInterface
 				if(!deleted)
 					return false;
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return false;
 			}
@@ -504,7 +504,7 @@ namespace RegistryInterface
 					ourkey.DeleteValue(s);
 				}
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return false;
 			}
@@ -540,7 +540,7 @@ namespace RegistryInterface
 				}
 				rkey.Close();
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return false;
 			}
@@ -560,7 +560,7 @@ namespace RegistryInterface
 						ourkey.SetValue(entryNames[i],entryValues[i]);
 				}
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return false;
 			}
@@ -578,7 +578,7 @@ namespace RegistryInterface
 				return isValidString(fileName) && fileName != "." && fileName != ".."
 					&& fileName == System.IO.Path.GetFileName(fileName);
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return false;
 			}

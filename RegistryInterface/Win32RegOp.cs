@@ -153,7 +153,7 @@ namespace RegistryInterface
                  RegCloseKey(key);
                 System.Threading.Monitor.Exit(lockObj);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return 0;
             }
@@ -222,7 +222,7 @@ namespace RegistryInterface
                 RegCloseKey(key);
                System.Threading.Monitor.Exit(lockObj);
            }
-           catch (Exception e)
+           catch (Exception)
            {
                // Any exception, including one from starting regedit, is reported as 0.
                return 0;
