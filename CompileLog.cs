@@ -449,5 +449,5 @@ namespace P2PCS
                   catch (Exception e) { Console.WriteLine("\n {0}", e.Message); }
               }
           }
-      }           //class recev thread
+      }           //class recvThread
 }

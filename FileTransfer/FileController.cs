@@ -1055,21 +1055,19 @@ namespace FileTransfer
 				if(Hlocal.ContainsKey(opno))
 				{
 					L_OperationInfo lopinfo = (L_OperationInfo)Hlocal[opno];
-					string s1 = lopinfo.getObjectType();
-					string s2 =lopinfo.getOperationType();
+					string objectType = lopinfo.getObjectType();
+					string operationType =lopinfo.getOperationType();
 					
-					if(s1 == "rollback")
+					if(objectType == "rollback")
 						s = "RollBack Operation on " + lopinfo.getDestDir() +
 							" failed ";
-					else if(s1 =="filetransfer" || s1 == "regfiletransfer")
-						s = s2 + " Operation on " + lopinfo.getDestDir() +
+					else if(objectType =="filetransfer" || objectType == "regfiletransfer")
+						s = operationType + " Operation on " + lopinfo.getDestDir() +
 							" failed " ;
 				
 					//generate the error message and send it to the qLog
 					//to let the user know about the error
-					string msg = ftrans.getError();
-					string ss =" Failure : " + msg;
-					LogMessage(ss);
+					LogMessage(" Failure : " + ftrans.getError());
 					if(s != "")
 						LogMessage(s);
 					//delete the corresponding entry in the local to avoid
@@ -1158,8 +1156,8 @@ namespace FileTransfer
 
 				L_OperationInfo lop = (L_OperationInfo)Hlocal[opno];
 			
-				string s = lop.getObjectType();
-				if(s == "regfiletransfer")
+				string objectType = lop.getObjectType();
+				if(objectType == "regfiletransfer")
 				{
 					if(ftrans.getObjType() == "ackpass")
 					{	
@@ -1169,10 +1167,10 @@ namespace FileTransfer
 				}
 				else
 				{
-					if(s == "filetransfer")
+					if(objectType == "filetransfer")
 					{
 						
-						//take special care wif ack fail
+						//take special care of ack fail
 						if(ftrans.getObjType() == "ackfail")
 						{						
 							//set the status flag to fail,so that we don't send a
@@ -1190,10 +1188,9 @@ namespace FileTransfer
 
 						}
 
-						string s1 = lop.getOperationType();
-						msg = s1 + " operation on " + ftrans.getDestDir();
+						msg = lop.getOperationType() + " operation on " + ftrans.getDestDir();
 					}
-					else if(s == "rollback")
+					else if(objectType == "rollback")
 						msg = "RollBack operation on  " + ftrans.getDestDir();
 					
 					
@@ -1205,7 +1202,7 @@ namespace FileTransfer
 				}
 
 				//catch the error msg sent to queue incase of rollback
-				if(s == "rollback" && ftrans.getObjType() =="ackfail")
+				if(objectType == "rollback" && ftrans.getObjType() =="ackfail")
 					LogMessage(ftrans.getError());
 
 

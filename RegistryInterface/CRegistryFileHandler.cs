@@ -109,9 +109,9 @@ namespace RegistryInterface
 			dir = Directory.GetCurrentDirectory();
 			Directory.SetCurrentDirectory("~RBKLOCAL");
 
-			string[] files1 = Directory.GetFiles(".");
-			foreach (string file1 in files1)
-				File.Delete(file1);
+			string[] localRollbackFiles = Directory.GetFiles(".");
+			foreach (string localRollbackFile in localRollbackFiles)
+				File.Delete(localRollbackFile);
 			
 
 			Directory.SetCurrentDirectory(dir);

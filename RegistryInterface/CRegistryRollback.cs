@@ -426,14 +426,14 @@ namespace RegistryInterface
 					return false;
 
 				string tkey="";
-				string[] kstring=keyName.Split(new Char[] {'\\'});
+				string[] keyParts=keyName.Split(new Char[] {'\\'});
 				tkey="";
-				for (int i = 0; i < kstring.Length - 1; i++)
+				for (int i = 0; i < keyParts.Length - 1; i++)
 				{
-					tkey = tkey + kstring[i] + "=";
+					tkey = tkey + keyParts[i] + "=";
 				}
 
-				tkey = tkey + kstring[kstring.Length-1];
+				tkey = tkey + keyParts[keyParts.Length-1];
 				//tkey is string which represents keyname as ASCII characters separated by '='
 				string searchPathF = this.GetLocalIP() + "~" + tkey + "~" + this.GetLocalIP() + "~*.rbk";
 				string[] filenames = Directory.GetFiles(this._fileHandler.pathName + this.localrollbackDirectory,searchPathF);

@@ -603,9 +603,9 @@ namespace RegistryInterface
 		{
 			try
 			{
-				ArrayList temp1 = new ArrayList();
-				ArrayList temp2 = new ArrayList();
-				ArrayList temp3 = new ArrayList();
+				ArrayList selectedNames = new ArrayList();
+				ArrayList selectedTypes = new ArrayList();
+				ArrayList selectedValues = new ArrayList();
 
 				if(repObj.getSelectedNames() != null)
 				{
@@ -616,20 +616,20 @@ namespace RegistryInterface
 							if(((string)repObj.getSelectedNames()[i]) == ((string)rm.regkeyObject.entryNames[j]))
 							{
 								// the corresponding name, type, value are copied here into keyObj
-								temp1.Add(rm.regkeyObject.entryNames[j]);
-								temp2.Add(rm.regkeyObject.entryTypes[j]);
-								temp3.Add(rm.regkeyObject.entryValues[j]);
+								selectedNames.Add(rm.regkeyObject.entryNames[j]);
+								selectedTypes.Add(rm.regkeyObject.entryTypes[j]);
+								selectedValues.Add(rm.regkeyObject.entryValues[j]);
 							}
 						}
 					}
 
 					// if the lists are altered
-					if(temp1.Count > 0)
+					if(selectedNames.Count > 0)
 					{
-						rm.regkeyObject.entryNames = temp1;
-						rm.regkeyObject.entryTypes = temp2;
-						rm.regkeyObject.entryValues = temp3;
-						rm.regkeyObject.valueCount = temp1.Count;
+						rm.regkeyObject.entryNames = selectedNames;
+						rm.regkeyObject.entryTypes = selectedTypes;
+						rm.regkeyObject.entryValues = selectedValues;
+						rm.regkeyObject.valueCount = selectedNames.Count;
 					}
 				}
 			}

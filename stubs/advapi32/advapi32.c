@@ -1,6 +1,6 @@
 /*
- * Stand-in for the six functions of Windows' advapi32 that Win32RegOp (015) calls, so that a
- * registry key can be saved to a file and restored from it on Mono, where no advapi32 exists.
+ * Stand-in for the six functions of Windows' advapi32 that Win32RegOp calls, so that a registry
+ * key can be saved to a file and restored from it on Mono, where no advapi32 exists.
  * Mono keeps its registry as folders, one per key, each with a values.xml: the user store
  * $HOME/.mono/registry holds CurrentUser, the machine store ($MONO_REGISTRY_PATH, else
  * /etc/mono/registry) the other hives; sub-key folder names are lower-cased. A saved key is a
