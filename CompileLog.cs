@@ -28,7 +28,7 @@ namespace P2PCS
           public void setLocalIP(string n) { LocalIP = n; }
           public string getLocalIP() { return LocalIP; }
           public void setRemoteIP(string n) { RemoteIP = n; }
-          public string getRemotelIP() { return RemoteIP; }
+          public string getRemoteIP() { return RemoteIP; }
           public void setSkey(string n) { Skey = n; }
           public string getSkey() { return Skey; }
           public void setRegFile(string n) { RegFile = n; }
@@ -75,7 +75,7 @@ namespace P2PCS
           {
               if (msg != null)
               {
-                  _form.addFileTranferLog(msg);
+                  _form.addFileTransferLog(msg);
                   WriteLog(sw1, msg);
               }
           }

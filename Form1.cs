@@ -111,7 +111,7 @@ namespace P2PCS
                 box.AppendText(line + Environment.NewLine);
         }
 
-        public void addFileTranferLog(string msg) { appendTo(fileLog, msg); }
+        public void addFileTransferLog(string msg) { appendTo(fileLog, msg); }
         public void addRegistryLog(string msg) { appendTo(registryLog, msg); }
         public void addScriptLog(string msg) { appendTo(scriptLog, msg); }
 

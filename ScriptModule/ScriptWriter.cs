@@ -212,7 +212,7 @@ namespace ScriptModule
         //This function writes the content in the memory to a script file
         //with indents.
         #endregion
-        public bool WriteToFileIntended(String filename)
+        public bool WriteToFileIndented(String filename)
         {
             XmlTextWriter xmlw = null;
             try
